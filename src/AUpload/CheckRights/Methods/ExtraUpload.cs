@@ -1,0 +1,76 @@
+using System.Collections.Generic;
+using AUpload.Global.CacheConfigs;
+using AUpload.Global.Consts;
+using AUpload.Global.Models;
+using AUpload.Interfaces;
+using AUpload.Parser.Methods;
+using Microsoft.Extensions.Options;
+using Microsoft.Extensions.Caching.Memory;
+using SMBarcode;
+using ECPLib.Common.Drugs.Models.ECPData;
+using ECPLib.Common.Drugs.Models;
+using AUpload.Global;
+using SMBarcode.Methods;
+using UMKBRequests.Models.API.Semantic;
+using UMKBUtils.Serializers.XML.UMKBWriter;
+using UMKBRequests.Models.API;
+using UMKBUtils.Serializers.SeriaProcs;
+using MongoDB.Bson;
+using Newtonsoft.Json;
+using AssItemData = AUpload.Global.Models.AssortmentItemData;
+using AUpload.Upload.Mongo.Methods;
+using AUpload.Upload.Mongo.Models;
+using AUpload.Upload.Methods;
+
+namespace AUpload.CheckRights.Methods
+{
+    static class CheckRights
+    {
+        public static bool Check(Input inp)
+        {
+            var AvailableIds = inp.AvalIds;
+            var Dict = new Dictionary<uint?, bool>();
+            foreach (var ass in inp.Lass)
+            {
+                if (!Dict.ContainsKey(ass.PharmId))
+                    Dict.Add(ass.PharmId, false);
+                foreach (var Id in AvailableIds)
+                    if (ass.PharmId == Id)
+                    {
+                        Dict[ass.PharmId] = true;
+                        break;
+                    }
+            }
+
+            if (!Dict.ContainsValue(false))
+                return true;
+            else return false;
+        }
+
+        public static bool Check(List<AssItemData> Lass, List<uint> AvailIds)
+        {
+            var AvailableIds = AvailIds;
+            var Dict = new Dictionary<uint?, bool>();
+            foreach (var ass in Lass)
+            {
+                if (!Dict.ContainsKey(ass.PharmId))
+                    Dict.Add(ass.PharmId, false);
+                foreach (var Id in AvailableIds)
+                    if (ass.PharmId == Id)
+                    {
+                        Dict[ass.PharmId] = true;
+                        break;
+                    }
+            }
+
+            if (!Dict.ContainsValue(false))
+                return true;
+            else return false;
+        }
+
+        public static bool Check(APIRequestAss data)
+        {
+            return false;
+        }
+    }
+}

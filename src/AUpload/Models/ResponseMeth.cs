@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+using UMKBRequests;
+
+
+namespace AUpload.Global.Models
+{
+    public class ResponseMeth
+    {
+        public String fp_name { get; set; }
+        public Dictionary<uint?, int> FP_id_probab = new Dictionary<uint?, int>();
+    }
+}

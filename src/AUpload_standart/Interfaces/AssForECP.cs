@@ -1,0 +1,7 @@
+namespace AUpload.Interfaces
+{
+    public interface IAssForECP : IAssortmentItemData, IPharmPositionData, IItemData
+    {
+        string Location { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace AUpload.Global.Models
+{
+    public struct ConnectionMode
+    {
+        public static string mode = "WORK";
+    }
+}

@@ -1,0 +1,6 @@
+namespace AUpload.Upload.Mongo.Models
+{
+    public class GetPricesResp
+    {
+    }
+}

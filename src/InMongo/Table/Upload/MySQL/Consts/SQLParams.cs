@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+
+namespace AUpload.Upload.MySQL.Consts
+{
+    public static class SQLParams
+    {
+        public static void TestParam(List<Global.Models.AssortmentItemData> Lass)
+        {
+            var i = Lass[0];
+            SQLCommands.ToPharmRange.Parameters.AddRange(i.ListProperties().ToArray());
+        }
+    }
+}

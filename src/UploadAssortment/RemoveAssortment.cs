@@ -1,0 +1,288 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+using AUpload.CheckRights.Methods;
+using AUpload.Parser.Methods;
+using AUpload.Global.Models;
+using AUpload.Upload.Mongo.Methods;
+using AUpload.Upload.Mongo.Models;
+using ExcelDataReader;
+using MongoDB.Driver;
+using Newtonsoft.Json;
+using SMBarcode;
+using SMBarcode.Methods;
+using UMKBRequests.Models.API.Semantic;
+using AssItemData = AUpload.Global.Models.AssortmentItemData;
+namespace AUpload.Global.Methods
+{
+    public static class RemoveAssortiment
+    {
+        public static async Task<Response> Remove(string FilePath, List<uint> AvalIds)
+        {
+            try
+            {
+                DataSet DtSet = new DataSet();
+                System.Text.EncodingProvider EP = System.Text.CodePagesEncodingProvider.Instance;
+                EP.GetEncoding(1252);
+                System.Text.Encoding.RegisterProvider(EP);
+
+                using (var stream = File.Open(FilePath, FileMode.Open, FileAccess.Read))
+                {
+                    var cnf = new ExcelReaderConfiguration();
+                    cnf.FallbackEncoding = System.Text.Encoding.GetEncoding(1252);
+                    cnf.AnalyzeInitialCsvRows = 0;
+                    using (var WrKB = ExcelReaderFactory.CreateReader(stream, cnf))
+                    {
+                        var Conf = new ExcelDataSetConfiguration
+                        {
+                            UseColumnDataType = true,
+                        };
+                        DtSet = WrKB.AsDataSet(new ExcelDataSetConfiguration()
+                        {
+                            ConfigureDataTable = (_) => new ExcelDataTableConfiguration()
+                            {
+                                                       UseHeaderRow = true,
+                                                       ReadHeaderRow = (rowReader) => { string dsTp = rowReader.ToString(); }
+                                                   }
+                    });
+                    }
+                }
+
+                DataSet dataSet = DtSet;
+                List<string> invalidTns = new List<string>();
+                foreach (DataTable table in dataSet.Tables)
+                {
+                    var Lass = FenrevexParser.FenrevexToAss(table).ToList();
+                    //Upload auth
+                    if (AUpload.CheckRights.Methods.CheckRights.Check(Lass, AvalIds))
+                    {
+                        for(int i = 0; i < Lass.Count; i++)
+						{
+                            var ass = Lass[i];
+                            await Task.Run(() => PrepareData(ref ass, ref invalidTns));
+                            Lass[i] = ass;
+                        }
+
+                        if(Config.MongoBase == "GalleLor")
+							Task.Factory.StartNew(() => MongoRemForD(Lass));
+                        return await Task.Factory.StartNew(() => MongoRemove(Lass));
+                    }
+
+                    return new Response
+                    {
+                        code = "400",
+                        message = "You have no rights!",
+                        title = "error",
+                        level = "error",
+                    };
+                }
+
+                return new Response
+                {
+                    code = "400",
+                    message = "You have no rights!",
+                    title = "error",
+                    level = "error",
+                };
+            }
+            catch (Exception e)
+            {
+                return new Response
+                {
+                    code = "403",
+                    message = e.StackTrace,
+                    title = e.Message,
+                    level = "error",
+                };
+            }
+        }
+
+        public static async Task<Response> Remove(List<AssItemData> Lass, List<uint> AvalIds)
+        {
+            try
+            {
+                List<string> invalidTns = new List<string>();
+                //Upload auth
+                if (AUpload.CheckRights.Methods.CheckRights.Check(Lass, AvalIds))
+                {
+                    for (int i = 0; i < Lass.Count; i++)
+                    {
+                        var ass = Lass[i];
+                        await Task.Run(() => PrepareData(ref ass, ref invalidTns));
+                        Lass[i] = ass;
+                    }
+
+                    MongoRemForD(Lass);
+                    return await Task.Factory.StartNew(() => MongoRemove(Lass));
+                }
+
+                return new Response
+                {
+                    code = "400",
+                    message = "You have no rights!",
+                    title = "error",
+                    level = "error",
+                };
+            }
+            catch (Exception e)
+            {
+                return new Response
+                {
+                    code = "403",
+                    message = e.StackTrace,
+                    title = e.Message,
+                    level = "error",
+                };
+            }
+        }
+
+        private static Response MongoRemove(List<AssItemData> Lass)
+        {
+            try
+            {
+                Config.Collection = new List<string>();
+                foreach(var p in Lass)
+                    Config.Collection.Add(p.PharmId.GetValueOrDefault().ToString());
+                foreach (var xp in Lass)
+                {
+                    var assD = JsonConvert.DeserializeObject<AUpload.Upload.Mongo.Models.AssItemData>(JsonConvert.SerializeObject(xp));
+                    Task.Run(() => Ass_delete.Delete(assD));
+                }
+
+                return new Response
+                {
+                    code = "200",
+                    title = "success",
+                    level = "success",
+                };
+            }
+            catch (Exception e)
+            {
+                return new Response
+                {
+                    code = "400",
+                    message = e.Message,
+                    title = "error",
+                    level = "error",
+                };
+            }
+        }
+
+		private static Response MongoRemForD(List<AssItemData> Lass)
+		{
+			try
+			{
+                foreach (var p in Lass)
+                {
+					var x = JsonConvert.DeserializeObject<AUpload.Upload.Mongo.Models.AssItemData>(JsonConvert.SerializeObject(p));
+					Ass_delete.DeleteD(x);
+				}
+
+				return new Response
+				{
+					code = "200",
+					title = "success",
+					level = "success",
+				};
+			}
+			catch (Exception e)
+			{
+				return new Response
+				{
+					code = "400",
+					message = e.Message,
+					title = "error",
+					level = "error",
+				};
+			}
+		}
+
+		private static void PrepareData(ref AssItemData ass, ref List<string> invalidTns)
+		{
+			try
+			{
+                if(ass.TnId == null || ass.TnId == "")
+				{
+					ResultConcept tn = SemanticS.TNSearch(ass.TradeName ?? ass.Name);
+					if (tn.Concepts.Count == 0)
+					{
+						invalidTns.Add(ass.PharmPackId + " " + ass.TradeName);
+						return;
+					}
+					else
+						ass.TnId = Config.Crypto.Encrypt(620000000 + tn.Concepts[0].id);
+
+					if(ass.PackId == null || ass.PackId == "")
+					{
+						if (ass.Name == "" && ass.TradeName != "")
+							ass.Name = ass.TradeName;
+						ass.PackId = (670000000u + SMBarcode.Drug.GetMasterIdLib67(new ModFP()
+						{
+							Barcode = ass.Barcode ?? ass.GTIN,
+							Manuf = ass.Manufacturer,
+							name = ass.Name ?? ass.TradeName,
+							Dosage = ass.Dosage,
+							Quantity = ass.Quantity.ToString()
+						})) + "";
+
+						if ((ass.PackId == "" || ass.PackId == null)  && ass.TnId != "" && !string.IsNullOrEmpty(ass.TnId))
+							ass.PackId = (uint)(670000000 + (uint.TryParse(UMKBGetInfo.createDrug(ass.TradeName, ass.Barcode), out uint outer) ? outer : 0)) + "";
+						ass.PackId = Config.Crypto.Encrypt(ass.PackId);
+					}
+
+					if(ass.DVId == null || ass.DVId == "")
+					{
+						ResultSemantic req = SemanticS.SemReq(52, 1600, (ass.TnId + 620000000).ToString(), 1, 241);
+						string dv = "";
+						if (req.graph.Count > 1)
+						{
+							if (req.graph[1].ida.ToString().StartsWith("52"))
+							{
+								dv = req.names[req.graph[1].ida];
+								ass.DVId = Config.Crypto.Encrypt(req.graph[1].ida);
+							}
+							else
+								if (req.graph[1].idb.ToString().StartsWith("52"))
+							{
+								dv = req.names[req.graph[1].idb];
+								ass.DVId = Config.Crypto.Encrypt(req.graph[1].idb);
+							}
+						}
+						ResultSemantic addMean = SemanticS.SemReq(67, 1616, (670000000 + ass.PackId).ToString());
+						if (addMean.graph.Count > 1)
+						{
+							ResultSemantic dig = SemanticS.SemReq(34, 1627, addMean.graph[1].idb.ToString());
+							int digits = 0;
+							string form = "";
+							string type = "";
+							foreach (var name in dig.names)
+							{
+								if (name.Key.ToString().StartsWith("69") && !name.Key.ToString().EndsWith("947"))
+									form = name.Key.ToString();
+								if (name.Key.ToString().StartsWith("26"))
+								{
+									digits = (int)name.Key;
+									type = name.Value;
+								}
+							}
+							ass.method = Config.Crypto.Encrypt(digits.ToString());
+							ass.form = Config.Crypto.Encrypt(form);
+							ass.Type = type;
+						}
+					}
+
+					if (!FPCache.SmallAssCache.ContainsKey(ass))
+						FPCache.SmallAssCache.Add(ass, 0);
+				}
+			}
+			catch (Exception e)
+			{
+				
+			}
+		}
+	}
+}
