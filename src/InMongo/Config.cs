@@ -17,7 +17,7 @@ namespace AUpload
         private static string MongoLogin;
 
 
-        public const string RecognizeURL = "https://recognize.example/api/pars/MeaningObjects";
+        public static string RecognizeURL { get; set; } = "https://recognize.example/api/pars/MeaningObjects";
         public static string RecognizeKey { get; set; }
 
         public static string GraphKey { get; set; }

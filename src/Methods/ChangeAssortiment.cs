@@ -9,8 +9,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using UMKBRequests.Models.API.Semantic;
-using UsefullStuff.Text;
-using static SMBarcode.Methods;
+using SMBarcode.Methods;
 
 namespace AUpload.Global.Methods
 {
@@ -28,7 +27,7 @@ namespace AUpload.Global.Methods
                     await Task.Run(() => PrepareData(ref ass, ref invalidTns));
                     inp.Lass[j] = ass;
                 }
-                if (Config.MongoBase == "PHTFORSLF") Task.Run(() => MongoChangeForAlverix(inp.Lass));
+                if (Config.MongoBase == "PHTForSLF") Task.Run(() => MongoChangeForAlverix(inp.Lass));
                 
                 return await Task<Response>.Factory.StartNew(() => MongoChange(inp.Lass));
                 
@@ -55,10 +54,10 @@ namespace AUpload.Global.Methods
 
                 return new Response()
                 {
-                    code = (RspAssLarge.code == "200" && rsp.code == "200") ? "200" : "303",
+                    code = (RspAssLarge.code == "200" && (RspAssSmall ?? RspAssLarge).code == "200") ? "200" : "303",
                     level = "succes",
                     title = "success",
-                    message = string.Join("; ", new string[] { rsp.message, RspAssLarge.message })
+                    message = string.Join("; ", new string[] { RspAssSmall?.message, RspAssLarge.message })
                 };
             }
             else return new Response()

@@ -1,13 +1,9 @@
 using AUpload.Global.Models;
 using AUpload.Global.Methods;
-using SMReceipt.Classes;
 using System.Collections.Generic;
-using UsefullStuff.Text;
 using UMKBRequests.Models.API.Semantic;
-using static SMBarcode.Methods;
+using SMBarcode.Methods;
 using UsefullStuff;
-using ECPLib.Common.Drugs.Models.Fp;
-using ECPLib.Common.Core.Consts;
 using ECPLib.Common.Drugs.Models;
 using AUpload.Upload.Mongo.Methods;
 using AUpload.Upload.Mongo.Models;
@@ -20,15 +16,22 @@ namespace AUpload.Global.Methods
     {
         public static IxdetroAnswer Get(IxdetroRequest data)
         {
-            IxdetroAnswer ixdetro = new IxdetroAnswer();
+            IxdetroAnswer ixdetro = new IxdetroAnswer { alert = new UMKBRequests.Alert { code = "200", title = "success", level = "success" },
+                counts = new Dictionary<ulong, Dictionary<ulong, ulong>>(), names = new Dictionary<ulong, string>() };
             FPCache.ReqCache.Add(data);
             List<AssortmentItemData> lid = new List<AssortmentItemData>();
             foreach(ulong j in data.tn)
             {
-                AssortmentItemData S = new AssortmentItemData();
-                S.TnId = j.ToString();
+                GetAss S = new GetAss();
+                S.TnId = Config.Crypto.Encrypt(j.ToString());
                 lid.Add(S);
-                var ass = Ass_get.Check(S);
+                var ass = Ass_get.CheckTn(S);
+                foreach (var a in ass ?? new List<AssItemData>())
+                {
+                    if (!ixdetro.counts.ContainsKey(j)) ixdetro.counts[j] = new Dictionary<ulong, ulong>();
+                    ixdetro.counts[j][a.PharmId ?? 0] = (ixdetro.counts[j].TryGetValue(a.PharmId ?? 0, out var q) ? q : 0) + (ulong)(a.Quantity ?? 0);
+                    ixdetro.names[j] = a.TradeName;
+                }
             }
             return ixdetro;
         }

@@ -2,7 +2,6 @@ using System.Dynamic;
 using System.Xml.Serialization;
 
 using ECPLib.Common.Drugs.Models;
-using ECPLib.Common.Core.Consts;
 
 using MongoDB.Bson.Serialization.Attributes;
 

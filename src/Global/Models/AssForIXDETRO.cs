@@ -1,5 +1,4 @@
 using System;
-using ECPLib.Common.XL.Models.TablesOrigins;
 using ECPLib.Common.Drugs.Models;
 using ECPLib.Common.General.Models;
 

@@ -7,8 +7,8 @@ namespace AUpload.Global.Models
 {
     public class IxdetroAnswer
     {
-        Alert alert { get; set; }
-        Dictionary<ulong, Dictionary<ulong, ulong>> counts {get; set;}
-        Dictionary<ulong, string> names { get; set; }
+        public Alert alert { get; set; }
+        public Dictionary<ulong, Dictionary<ulong, ulong>> counts {get; set;}
+        public Dictionary<ulong, string> names { get; set; }
     }
 }

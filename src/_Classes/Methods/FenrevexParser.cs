@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 using UMKBRequests.Models.API.Codes;
 using UMAScriptParse.Methods;
 using UMAScriptParse.Models.Response;
-using UMAScriptParse.Models.Response.UMUFD;
 using Microsoft.Extensions.Options;
 using UMKBRequests;
 using UMAScriptParse.Models.Request;
@@ -16,7 +15,7 @@ namespace AUpload.Parser.Methods
 {
     public class FenrevexParser
     {
-        public static RecognRet Parse(System.Data.DataTable tbl, string defaultLogin)
+        public static RecognRet Parse(System.Data.DataTable tbl, string defaultLogin = null)
         {
             RecognRet ret = new RecognRet();
             RecognizeReq req = new RecognizeReq();
@@ -29,7 +28,7 @@ namespace AUpload.Parser.Methods
                 Originals.Add(tbl.Rows[i].ItemArray[0].ToString());
             req.texts = Originals;
             var ans = WebUtils
-                .Post("https://cs.medparse.example/api/pars/MeaningObjects", JsonConvert.SerializeObject(req), "application/json", 1200000);
+                .Post(Config.RecognizeURL, JsonConvert.SerializeObject(req), "application/json", 1200000);
             ans.Answer = "{ \"ps\":" + ans.Answer + "}";
             ans.Answer = ans.Answer.Replace("{\"1\":{", "{\"_1\":{"); //Возможет работает однако
             RecognizeResp resp = new RecognizeResp();
@@ -51,7 +50,7 @@ namespace AUpload.Parser.Methods
             }
             return ret;
         }
-        public static IEnumerable<AssortmentItemData> FenrevexToAss(System.Data.DataTable tbl, string defaultLogin)
+        public static IEnumerable<AssortmentItemData> FenrevexToAss(System.Data.DataTable tbl, string defaultLogin = null)
         {
             RequestParseTable requestParse = new RequestParseTable();
             ParseResultExtended TP = new ParseResultExtended();

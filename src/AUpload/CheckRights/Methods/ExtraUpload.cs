@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using AUpload.Global.CacheConfigs;
 using AUpload.Global.Consts;
 using AUpload.Global.Models;
 using AUpload.Interfaces;
@@ -7,20 +6,16 @@ using AUpload.Parser.Methods;
 using Microsoft.Extensions.Options;
 using Microsoft.Extensions.Caching.Memory;
 using SMBarcode;
-using ECPLib.Common.Drugs.Models.ECPData;
 using ECPLib.Common.Drugs.Models;
 using AUpload.Global;
 using SMBarcode.Methods;
 using UMKBRequests.Models.API.Semantic;
-using UMKBUtils.Serializers.XML.UMKBWriter;
 using UMKBRequests.Models.API;
-using UMKBUtils.Serializers.SeriaProcs;
 using MongoDB.Bson;
 using Newtonsoft.Json;
 using AssItemData = AUpload.Global.Models.AssortmentItemData;
 using AUpload.Upload.Mongo.Methods;
 using AUpload.Upload.Mongo.Models;
-using AUpload.Upload.Methods;
 
 namespace AUpload.CheckRights.Methods
 {

@@ -14,7 +14,6 @@ using UMKBRequests.Models.API.Semantic;
 using System.Linq;
 using Newtonsoft.Json;
 using UsefullStuff.Common.Methods;
-using UsefullStuff.Json;
 using AUpload.Upload.Mongo.Models;
 
 namespace AUpload.Global.Methods
@@ -30,7 +29,7 @@ namespace AUpload.Global.Methods
                     var invalidTns = new List<AssortmentItemData>();
                     Task.WaitAll(tasksToWait.ToArray());
                     tasksToWait.Clear();
-                    var tmpList = new List<AssortmentItemData>(FPCache.SmallAssCache.Keys);
+                    var tmpList = new List<AssortmentItemData>(inp.Lass);
                     var tmpDt = ToDataTableConvert.ToDataTable<AssortmentItemData>(tmpList);
                     var Lass2 = AUpload.Parser.Methods.FenrevexParser.FenrevexToAss(tmpDt).ToList();
                     tmpList = Lass2;
@@ -68,7 +67,7 @@ namespace AUpload.Global.Methods
                             };
                         }
 
-                    return await Task.Factory.StartNew(() => MongoLoadForAlverix(FinalLass));
+                    return await Task.Factory.StartNew(() => MongoLoad(FinalLass));
                 }
 
                 return new Response()
@@ -300,7 +299,8 @@ namespace AUpload.Global.Methods
                                 code = "200",
                                 message = "Данные были загружены не целиком. Проверить следующие товары: ",
                                 title = "warning",
-                                level = "warning"
+                                level = "warning",
+                                data = JsonConvert.DeserializeObject<List<AssItemData>>(JsonConvert.SerializeObject(invalidTns))
                             };
                         }
 
@@ -456,7 +456,7 @@ namespace AUpload.Global.Methods
                             ? t
                             : 0;
                         Lass[i].PharmLogin = tmpCl.ToString();
-                        var tmpD = uint.TryParse(
+                        var tmpD = tmpDep != null && uint.TryParse(
                             tmpDep.Substring(0, tmpDep.Length - 4), out var t1) ? t1 : 0;
                         Lass[i].Location = tmpD;
                     }

@@ -33,7 +33,7 @@ namespace AUpload.Global.Models
             else
             {
                 var val = doRequest(request, lib, mode);
-                _cache.Set(key, new CachedValue<TResponse>(val), DateTimeOffset.UtcNow.AddSeconds(_timeToLeave));
+                _cache.Set(key, new CachedValue<TResponse>(val), new MemoryCacheEntryOptions { AbsoluteExpiration = DateTimeOffset.UtcNow.AddSeconds(_timeToLeave), Size = 1 });
                 return val;
             }
         }

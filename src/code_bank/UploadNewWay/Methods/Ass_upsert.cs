@@ -110,7 +110,7 @@ namespace AUpload.Upload.Mongo.Methods
                 BsonDocument filterpharmid = new BsonDocument();
                 if (ass.PharmPackId == null)
                 {
-                    filterpharmid = new BsonDocument("$and", new BsonArray { new BsonDocument("pharm_id", int.Parse(ass.PharmId.Value.ToString())), new BsonDocument("fp_Id", ass.FPId) });
+                    filterpharmid = new BsonDocument("$and", new BsonArray { new BsonDocument("pharm_id", int.Parse(ass.PharmId.Value.ToString())), new BsonDocument("fp_id", ass.FPId) });
                 }
                 else
                 {

@@ -21,8 +21,8 @@ public static class Ass_Insert
                 "$and",
                 new BsonArray
                 {
-                        new BsonDocument(nameof(ass.PharmPackId), ass.PharmPackId),
-                        new BsonDocument(nameof(ass.PharmId), ass.PharmId)
+                        new BsonDocument("pharm_pack_id", ass.PharmPackId),
+                        new BsonDocument("pharm_id", ass.PharmId)
                 }
             );
             var qw = collection.Find(filter1).ToList();
@@ -58,8 +58,8 @@ public static class Ass_Insert
                 "$and",
                 new BsonArray
                 {
-                        new BsonDocument(nameof(ass.PharmPackId), ass.PharmPackId),
-                        new BsonDocument(nameof(ass.PharmId), ass.PharmId)
+                        new BsonDocument("pharm_pack_id", ass.PharmPackId),
+                        new BsonDocument("pharm_id", ass.PharmId)
                 }
             );
             var qw = collection.Find(filter1).ToList();
@@ -95,8 +95,8 @@ public static class Ass_Insert
                 "$and",
                 new BsonArray
                 {
-                        new BsonDocument(nameof(ass.PharmPackId), ass.PharmPackId),
-                        new BsonDocument(nameof(ass.PharmId), ass.PharmId)
+                        new BsonDocument("pharm_pack_id", ass.PharmPackId),
+                        new BsonDocument("pharm_id", ass.PharmId)
                 }
             );
             var qw = collection.Find(filter1).ToList();
@@ -167,8 +167,8 @@ public static class Ass_Insert
         {
             var collection = ExternalServices.DB.GetCollection<AssItemData>(Config.Collection[0]);
 
-            var filter1 = new BsonDocument("$and", new BsonArray { new BsonDocument(nameof(Lass1[0].PharmPackId), Lass1[0].PharmPackId) ,
-            new BsonDocument(nameof(Lass1[0].PharmId), Lass1[0].PharmId) });
+            var filter1 = new BsonDocument("$and", new BsonArray { new BsonDocument("pharm_pack_id", Lass1[0].PharmPackId) ,
+            new BsonDocument("pharm_id", Lass1[0].PharmId) });
             var qw = collection.Find(filter1).ToList();
             if (collection.Find(filter1).CountDocuments() > 0)
             {
@@ -224,8 +224,8 @@ public static class Ass_Insert
             {
                 foreach (var i in Lass1)
                 {
-                    var filter11 = new BsonDocument("$and", new BsonArray { new BsonDocument(nameof(i.PharmPackId), i.PharmPackId) ,
-                    new BsonDocument(nameof(i.PharmId), i.PharmId) });
+                    var filter11 = new BsonDocument("$and", new BsonArray { new BsonDocument("pharm_pack_id", i.PharmPackId) ,
+                    new BsonDocument("pharm_id", i.PharmId) });
                     var qwt = collection.Find(filter11).ToList();
 
                     if (collection.Find(filter11).CountDocuments() > 0)
@@ -272,8 +272,8 @@ public static class Ass_Insert
             {
                 foreach (var i in Lass1)
                 {
-                    var filter11 = new BsonDocument("$and", new BsonArray { new BsonDocument(nameof(i.PharmPackId), i.PharmPackId) ,
-                    new BsonDocument(nameof(i.PharmId), i.PharmId) });
+                    var filter11 = new BsonDocument("$and", new BsonArray { new BsonDocument("pharm_pack_id", i.PharmPackId) ,
+                    new BsonDocument("pharm_id", i.PharmId) });
                     var qwt = collection.Find(filter11).ToList();
 
                     if (collection.Find(filter11).CountDocuments() > 0)

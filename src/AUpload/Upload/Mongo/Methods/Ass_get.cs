@@ -22,13 +22,13 @@ namespace AUpload.Upload.Mongo.Methods
                 var assortimentDb = DB.GetCollection<AssItemData>(getP.PharmId.ToString());
                 var filter = new BsonDocument();
                 if (getP.TradeName == null)
-                    filter = new BsonDocument("PharmId", getP.PharmId);
+                    filter = new BsonDocument("pharm_id", getP.PharmId);
                 else
                     filter = new BsonDocument("$and",
                         new BsonArray
                         {
-                    new BsonDocument("PharmId", getP.PharmId),
-                    new BsonDocument("TradeName", new BsonRegularExpression(new Regex(Regex.Escape(getP.TradeName), RegexOptions.IgnoreCase)))
+                    new BsonDocument("pharm_id", getP.PharmId),
+                    new BsonDocument("trade_name", new BsonRegularExpression(new Regex(Regex.Escape(getP.TradeName), RegexOptions.IgnoreCase)))
                         }
                     );
                 var assortiment = new List<AssItemData>();
@@ -62,13 +62,13 @@ namespace AUpload.Upload.Mongo.Methods
                 var assortimentDb = DB.GetCollection<AssItemData>(getP.PharmId.ToString());
                 var filter = new BsonDocument();
                 if (getP.TradeName == null)
-                    filter = new BsonDocument("PharmId", getP.PharmId);
+                    filter = new BsonDocument("pharm_id", getP.PharmId);
                 else
                     filter = new BsonDocument("$and",
                         new BsonArray
                         {
-                    new BsonDocument("PharmId", getP.PharmId),
-                    new BsonDocument("TradeName", new BsonRegularExpression(new Regex(Regex.Escape(getP.TradeName), RegexOptions.IgnoreCase)))
+                    new BsonDocument("pharm_id", getP.PharmId),
+                    new BsonDocument("trade_name", new BsonRegularExpression(new Regex(Regex.Escape(getP.TradeName), RegexOptions.IgnoreCase)))
                         }
                     );
                 var assortiment = new List<AssItemData>();
@@ -104,16 +104,16 @@ namespace AUpload.Upload.Mongo.Methods
                     filter = new BsonDocument("$and",
                         new BsonArray
                         {
-                    new BsonDocument("PharmId", getP.PharmId),
-                    new BsonDocument("PackId", getP.PackId)
+                    new BsonDocument("pharm_id", getP.PharmId),
+                    new BsonDocument("fp_id", getP.PackId)
                         }
                     );
                 else
                     filter = new BsonDocument("$and",
                                             new BsonArray
                                             {
-                    new BsonDocument("PharmId", getP.PharmId),
-                    new BsonDocument("PharmPackId", getP.PharmPackId)
+                    new BsonDocument("pharm_id", getP.PharmId),
+                    new BsonDocument("pharm_pack_id", getP.PharmPackId)
                                             }
                                             );
                 var assortiment = new List<AssFD>();
@@ -123,7 +123,7 @@ namespace AUpload.Upload.Mongo.Methods
                     assortiment = assortimentDb.Find(filter).ToList(CancellationToken.None);
                 if (assortimentDb.Find(filter).CountDocuments(CancellationToken.None) > 0)
                 {
-                    var update = Builders<AssFD>.Update.Set("QuantityFree", assortiment[0].Quantity - getP.Quantity);
+                    var update = Builders<AssFD>.Update.Set("qty_free", assortiment[0].Quantity - getP.Quantity);
                     assortimentDb.UpdateOne(filter, update);
                     return null;
                 }
@@ -145,8 +145,8 @@ namespace AUpload.Upload.Mongo.Methods
                     filter = new BsonDocument("$and",
                         new BsonArray
                         {
-                    new BsonDocument("PharmId", getP.PharmId),
-                    new BsonDocument("PackId", getP.PackId)
+                    new BsonDocument("pharm_id", getP.PharmId),
+                    new BsonDocument("fp_id", getP.PackId)
                         }
                     );
                 else if (getP.PharmPackId != null)
@@ -154,8 +154,8 @@ namespace AUpload.Upload.Mongo.Methods
                     filter = new BsonDocument("$and",
                                             new BsonArray
                                             {
-                    new BsonDocument("PharmId", getP.PharmId),
-                    new BsonDocument("PharmPackId", getP.PharmPackId)
+                    new BsonDocument("pharm_id", getP.PharmId),
+                    new BsonDocument("pharm_pack_id", getP.PharmPackId)
                                             }
                                             );
                 }
@@ -182,12 +182,12 @@ namespace AUpload.Upload.Mongo.Methods
                 filter = new BsonDocument("$and",
                                         new BsonArray
                                         {
-                    new BsonDocument("PharmId", int.Parse(getP.PharmId.Value.ToString())),
-                    new BsonDocument("PackId", getP.PackId),
-                    new BsonDocument("PharmLogin", getP.PharmLogin),
-                    new BsonDocument("TnId", getP.TnId),
-                    new BsonDocument("DVId", getP.DVId),
-                    new BsonDocument("Location", (long?)getP.Location)
+                    new BsonDocument("pharm_id", int.Parse(getP.PharmId.Value.ToString())),
+                    new BsonDocument("fp_id", getP.PackId),
+                    new BsonDocument("pharm_login", getP.PharmLogin),
+                    new BsonDocument("tn_id", getP.TnId),
+                    new BsonDocument("dv_id", getP.DVId),
+                    new BsonDocument("location", (long?)getP.Location)
                                         }
                                         );
                 var assortiment = new List<AssItemData>();
@@ -202,13 +202,25 @@ namespace AUpload.Upload.Mongo.Methods
                 return null;
             }
         }
+        public static List<AssItemData> CheckTn(GetAss getP)
+        {
+            try
+            {
+                var assortimentDb = ExternalServices.DBForD.GetCollection<AssItemData>(Config.Collection[0]);
+                return assortimentDb.Find(new BsonDocument("tn_id", getP.TnId)).ToList(CancellationToken.None);
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
         public static long getCount(AssortmentItemData getP)
         {
             try
             {
                 IMongoDatabase DB = ExternalServices.DB;
                 var assortimentDb = DB.GetCollection<AssItemData>(getP.PharmId.ToString());
-                var filter = new BsonDocument("PharmId", (long?)getP.PharmId);
+                var filter = new BsonDocument("pharm_id", (long?)getP.PharmId);
                 var assortiment = assortimentDb.Find(filter).ToList(CancellationToken.None);
                 return assortimentDb.Find(filter).CountDocuments(CancellationToken.None);
             }

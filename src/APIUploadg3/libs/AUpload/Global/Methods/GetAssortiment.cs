@@ -102,13 +102,13 @@ namespace AUpload.Global.Methods
             try
             {
                 Response resp = new() { code = "200", title = "success", level = "success" };
-                Config.Collection = null;
+                Config.Collection = new List<string>();
                 foreach (var i in Lass)
                     Config.Collection.Add((i.PharmId??0).ToString());
 
                 foreach (var i in Lass)
                 {
-                    Ass_get.Check((GetAss)(object)i).ForEach(x =>
+                    Ass_get.Check(new GetAss { PharmId = i.PharmId, TradeName = i.TradeName }).ForEach(x =>
                     {
                         resp.data.Add(x);
                     });

@@ -22,8 +22,8 @@ namespace AUpload.Upload.Mongo.Methods
                    {
                        {"$and",
                            new BsonArray{
-                               new BsonDocument {{ "PharmId", (long?)ass.PharmId } },
-                               new BsonDocument("PackId",ass.PackId)
+                               new BsonDocument {{ "pharm_id", (long?)ass.PharmId } },
+                               new BsonDocument("fp_id",ass.PackId)
                            }
                        }
                    };
@@ -33,8 +33,8 @@ namespace AUpload.Upload.Mongo.Methods
                     filter = new BsonDocument{
                        {"$and",
                            new BsonArray{
-                               new BsonDocument {{ "PharmId", (long?)ass.PharmId } },
-                               new BsonDocument("PharmPackId",ass.PharmPackId)
+                               new BsonDocument {{ "pharm_id", (long?)ass.PharmId } },
+                               new BsonDocument("pharm_pack_id",ass.PharmPackId)
                            }
                        }
                    };
@@ -44,8 +44,8 @@ namespace AUpload.Upload.Mongo.Methods
                     filter = new BsonDocument{
                        {"$and",
                            new BsonArray{
-                               new BsonDocument {{ "PharmId", (long?)ass.PharmId } },
-                               new BsonDocument("TradeName",ass.TradeName)
+                               new BsonDocument {{ "pharm_id", (long?)ass.PharmId } },
+                               new BsonDocument("trade_name",ass.TradeName)
                            }
                        }
                    };
@@ -59,6 +59,25 @@ namespace AUpload.Upload.Mongo.Methods
                 }
                 return null;
 
+            }
+            catch (Exception e)
+            {
+                return e;
+            }
+        }
+
+        // Removes the item from the PHTForSLF base's "assortiment" and "assortiment_small", matched as Delete matches.
+        public static Exception DeleteD(AssItemData ass)
+        {
+            try
+            {
+                var by = !string.IsNullOrEmpty(ass.PackId) ? new BsonDocument("fp_id", ass.PackId)
+                    : ass.PharmPackId != null ? new BsonDocument("pharm_pack_id", ass.PharmPackId)
+                    : new BsonDocument("trade_name", ass.TradeName);
+                var filter = new BsonDocument("$and", new BsonArray { new BsonDocument("pharm_id", (long?)ass.PharmId), by });
+                foreach (var name in new[] { "assortiment", "assortiment_small" })
+                    ExternalServices.DBForD.GetCollection<BsonDocument>(name).DeleteMany(filter);
+                return null;
             }
             catch (Exception e)
             {
