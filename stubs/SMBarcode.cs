@@ -36,10 +36,11 @@ namespace SMBarcode
 
     public static class Drug
     {
-        // The catalogue by pack id (the id of lib 67 less 670000000).
+        // The catalogue's packs that have a GTIN, by pack id (the id of lib 67 less 670000000); packs that createDrug
+        // added without a barcode are left out, as the name says.
         public static Dictionary<uint, SimpleFP> GetFpGtin(string connectionString)
         {
-            return Read(connectionString).ToDictionary(x => x.id, x => x.fp);
+            return Read(connectionString).Where(x => !string.IsNullOrEmpty(x.fp.Barcode)).ToDictionary(x => x.id, x => x.fp);
         }
 
         // The pack id of a drug, by its barcode, else by its name; 0 when none.

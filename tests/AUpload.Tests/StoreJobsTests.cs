@@ -179,12 +179,18 @@ namespace AUpload.Tests
         public async Task ChangeInput_FindsTheIdsAndStoresInThePharmacy()
         {
             var item = new AssortmentItemData { PharmId = 1042, PharmPackId = "C-2", TradeName = "Аспирин", Barcode = "4600000000099", Quantity = 4 };
-            var r = await ChangeAssortiment.Change(new Input { Lass = new List<AssortmentItemData> { item }, AvalIds = new List<uint> { 1042 } });
+            var noBarcode = new AssortmentItemData { PharmId = 1042, PharmPackId = "C-3", TradeName = "Парацетамол", Quantity = 2 };
+            var r = await ChangeAssortiment.Change(new Input { Lass = new List<AssortmentItemData> { item, noBarcode }, AvalIds = new List<uint> { 1042 } });
             Assert.Equal("200", r.code);
-            var stored = ExternalServices.DB.GetCollection<BsonDocument>("1042").Find(new BsonDocument()).Single();
+            var stored = ExternalServices.DB.GetCollection<BsonDocument>("1042").Find(new BsonDocument("pharm_pack_id", "C-2")).Single();
             Assert.Equal("620000003", Plain(stored, "tn_id"));
             var packId = uint.Parse(Plain(stored, "fp_id")) - 670000000;
-            Assert.Equal("4600000000099", SMBarcode.Drug.GetFpGtin(MySql)[packId].Barcode);
+            // As a new start does: a pack added without a barcode must not bring the cache filling down.
+            SMBarcode.FPCache.FillFPCache();
+            FPCache.FillFPCache();
+            Assert.Equal("4600000000099", SMBarcode.FPCache.FpCache[packId].Barcode);
+            Assert.True(SMBarcode.FPCache.BarcodeCache.ContainsKey("4600000000099"));
+            Assert.Equal("4600000000099", FPCache.FpCache[packId].Barcode);
             Assert.True(Eventually(() => Doc("assortiment", 1042, "C-2") != null));
         }
 
