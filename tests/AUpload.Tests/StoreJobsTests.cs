@@ -56,6 +56,7 @@ namespace AUpload.Tests
         [Fact]
         public async Task LoadFile_StoresKnownRowsEncryptedAndAnswersTheUnknown()
         {
+            Assert.Equal("You have no rights!", (await LoadAssortiment.Load(Data("assortment.xlsx"), new List<uint> { 1 }, false)).message);
             var r = await LoadAssortiment.Load(Data("assortment.xlsx"), new List<uint> { 1001 }, false);
 
             Assert.Equal("warning", r.level);
@@ -83,17 +84,45 @@ namespace AUpload.Tests
             var e1 = Doc("assortiment_small", 1002, "E-1");
             Assert.Equal("670000005", Plain(e1, "fp_id"));
             Assert.Equal("10020001", Doc("assortiment", 1002, "E-1")["pharm_login"]);
+            Assert.Equal(3, Doc("assortiment", 1002, "E-2")["qty"].ToInt64()); // the workbook's second sheet
 
             var table = new DataTable();
             foreach (var c in new[] { "drugstore_login", "drug_internal_id", "trade_name", "quantity", "selling_price" }) table.Columns.Add(c);
             table.Rows.Add("10030001", "D-1", "Ибупрофен", "4", "80.5");
             var set = new DataSet();
             set.Tables.Add(table);
+            Assert.Equal("You have no rights!", (await LoadAssortiment.Load(set, new List<uint> { 1 }, false)).message);
             r = await LoadAssortiment.Load(set, new List<uint> { 10030001 }, false);
             Assert.Equal("200", r.code);
             var d1 = Doc("assortiment", 10030001, "D-1");
             Assert.Equal("620000002", Plain(d1, "tn_id"));
             Assert.Equal(80.5, d1["price"].ToDouble(), 3);
+
+            // a table without the pharmacy's own id column keeps its rows
+            table.Columns.Remove("drug_internal_id");
+            table.Rows[0]["drugstore_login"] = "10030002";
+            Assert.Equal("200", (await LoadAssortiment.Load(set, new List<uint> { 10030002 }, false)).code);
+            Assert.Equal("Ибупрофен", Assert.Single(Docs("assortiment", 10030002))["trade_name"]);
+        }
+
+        [Fact]
+        public async Task LoadOutsidePHTForSLF_StoresTheKnownRowsAndAnswers()
+        {
+            _ = ExternalServices.DB;
+            Config.MongoBase = "Pharmacies";
+            try
+            {
+                var r = await LoadAssortiment.Load(new List<AssortmentItemData> { Item(1081, "N-1", "Аспирин", 2, 30), Item(1081, "N-2", "Неизвестин", 1, 1) }, new List<uint> { 1081 });
+                Assert.Equal("200", r.code);
+                Assert.Equal("N-1", Assert.Single(Docs("assortiment", 1081))["pharm_pack_id"]);
+                r = await LoadAssortiment.Load(Data("pharmacy-1082.xlsx"), new List<uint> { 1082 }, false);
+                Assert.Equal("200", r.code);
+                Assert.Equal("N-1", Assert.Single(Docs("assortiment", 1082))["pharm_pack_id"]);
+            }
+            finally
+            {
+                Config.MongoBase = "PHTForSLF";
+            }
         }
 
         [Fact]
@@ -113,6 +142,18 @@ namespace AUpload.Tests
             Assert.Equal(5, Doc("assortiment", 1013, "X-1")["qty"].ToInt64());
             Assert.Equal("620000003", Plain(Doc("assortiment", 1014, "P-1"), "tn_id"));
             Assert.Single(Docs("assortiment", 1011));
+
+            // ForceLoad keeps the unknown rows; ECP ids shorter than their four-digit suffix, or no location, read as 0
+            r = await LoadAssortiment.Load(new Input { Lass = new List<AssortmentItemData> { Item(1017, "F-1", "Неизвестин", 1, 1) }, AvalIds = new List<uint> { 1017 } }, true);
+            Assert.NotNull(Doc("assortiment", 1017, "F-1"));
+            r = await LoadAssortiment.Load(new List<AssForECP> { new AssForECP { PharmId = 101, Location = "7", PharmPackId = "P-2", TradeName = "Аспирин", Quantity = 1 },
+                new AssForECP { PharmId = 10160001, PharmPackId = "P-3", TradeName = "Аспирин", Quantity = 1 } });
+            Assert.Equal("200", r.code);
+            Assert.NotNull(Doc("assortiment", 0, "P-2"));
+            Assert.NotNull(Doc("assortiment", 1016, "P-3"));
+            // an unknown row in PHTForSLF: the known one is stored once, the unknown not at all
+            await LoadAssortiment.Load(new Input { Lass = new List<AssortmentItemData> { Item(1018, "K-1", "Аспирин", 1, 1), Item(1018, "K-2", "Неизвестин", 1, 1) }, AvalIds = new List<uint> { 1018 } });
+            Assert.Equal("K-1", Assert.Single(Docs("assortiment", 1018))["pharm_pack_id"]);
         }
 
         [Fact]
@@ -132,6 +173,8 @@ namespace AUpload.Tests
             var r = await GetAssortiment.Get2(new List<AssortmentItemData> { new AssortmentItemData { PharmId = 1009, PharmPackId = "E-9" } }, null);
             var e1 = Assert.Single(r.data);
             Assert.Equal(Crypto.Encrypt("670000001"), e1.PackId);
+            r = await GetAssortiment.Get2(new List<AssortmentItemData> { new AssortmentItemData { PharmId = 1009, PharmPackId = "E-9" } }, new List<uint> { 1 });
+            Assert.Equal("You have no rights!", r.message);
 
             r = await GetAssortiment.Get(new List<AssForECP> { new AssForECP { PharmId = 10090001, Location = "00000", PharmPackId = "E-9",
                 PackId = Crypto.Encrypt("670000001"), TnId = Crypto.Encrypt("620000001"), DVId = Crypto.Encrypt("520000001") } });
@@ -147,16 +190,21 @@ namespace AUpload.Tests
             Setup();
             r = await GetAssortiment.Get(new List<AssortmentItemData> { new AssortmentItemData { PharmId = 1021, TradeName = "ибупрофен" } }, new List<uint> { 1021 });
             Assert.Equal("G-1", Assert.Single(r.data).PharmPackId);
+            Setup();
+            r = await GetAssortiment.Get(new List<AssortmentItemData> { new AssortmentItemData { PharmId = 1021 } }, null);
+            Assert.Equal("G-1", Assert.Single(r.data).PharmPackId);
         }
 
         [Fact]
         public async Task Reserve_LowersTheFreeQuantity()
         {
-            await LoadAssortiment.Load(new List<AssortmentItemData> { Item(1031, "R-1", "Парацетамол", 10, 50) }, new List<uint> { 1031 });
+            await LoadAssortiment.Load(new List<AssortmentItemData> { Item(1031, "R-1", "Парацетамол", 10, 50), Item(1031, "R-2", "Ибупрофен", 5, 40) }, new List<uint> { 1031 });
             var order = new SaveOrder();
-            order.order.Add(new OrderItem { orderToSave = new OrderToSave { pharm_id = 1031, drugs = new List<OrderDrug> { new OrderDrug { id = "1", drugstore_drug_id = "R-1", packs = 3 } } } });
+            order.order.Add(new OrderItem { orderToSave = new OrderToSave { pharm_id = 1031, drugs = new List<OrderDrug> {
+                new OrderDrug { id = "1", drugstore_drug_id = "R-1", packs = 3 }, new OrderDrug { id = "3", packs = 2 } } } });
             await GetAssortiment.Reserve(order);
             Assert.Equal(7, Doc("assortiment_small", 1031, "R-1")["qty_free"].ToInt64());
+            Assert.Equal(3, Doc("assortiment_small", 1031, "R-2")["qty_free"].ToInt64());
         }
 
         [Fact]

@@ -159,7 +159,8 @@ namespace AUpload.Parser.Methods
                 try
                 {
                     AssortmentItemData a = new AssortmentItemData();
-                    a.PharmPackId = drugcode[p];
+                    if (drugcode.Count > 0)
+                        a.PharmPackId = drugcode[p];
                     a.PharmId = uint.TryParse(drugstoreLogin[p], out uint s) ? s : 0;
                     a.PharmLogin = defaultLogin ?? a.PharmId.ToString();
                     if (barcode.Count > 0)

@@ -46,12 +46,14 @@ namespace AUpload.Global.Methods
 
                         FinalLass = tmpList.Except(invalidTns).ToList();
                     }
+                    else
+                        FinalLass = tmpList;
                     if (Config.MongoBase == "PHTForSLF")
                         MongoLoadForAlverix(FinalLass);
                     if (invalidTns.Count > 0)
                         if (Config.MongoBase == "PHTForSLF")
                         {
-                            return await Task.Factory.StartNew(() => MongoLoadForAlverix(Lass2));
+                            return await Task.Factory.StartNew(() => MongoLoad(FinalLass));
                         }
                         else
                         {
@@ -120,8 +122,7 @@ namespace AUpload.Global.Methods
                         return await Task.Factory.StartNew(() => MongoLoadForAlverix(Lass));
                     }
 
-                    Task.Factory.StartNew(() => MongoLoad(Lass));
-                    return new Response() { code = "400", message = "Unknown!", title = "error", level = "error" };
+                    return await Task.Factory.StartNew(() => MongoLoad(invalidTns.Count > 0 ? FinalLass : Lass));
                 }
 
                 return new Response()
@@ -155,6 +156,8 @@ namespace AUpload.Global.Methods
 
                     FinalLass = Lass.Except(invalidTns).ToList();
                 }
+                else
+                    FinalLass = Lass;
                 if (Config.MongoBase == "PHTForSLF")
                     MongoLoadForAlverix(FinalLass);
                 if (invalidTns.Count > 0)
@@ -190,11 +193,11 @@ namespace AUpload.Global.Methods
                     Lass_ECP[i].Location = null;
                     Lass.Add(JsonConvert.DeserializeObject<AssortmentItemData>(JsonConvert.SerializeObject(Lass_ECP[i])));
                     
-                    Lass[i].PharmId = uint.TryParse(tmpCl.ToString().Substring(0, tmpCl.ToString().Length - 4), out var t)
+                    Lass[i].PharmId = tmpCl >= 1000 && uint.TryParse(tmpCl.ToString().Substring(0, tmpCl.ToString().Length - 4), out var t)
                         ? t
                         : 0;
                     Lass[i].PharmLogin = tmpCl.ToString();
-                    var tmpD = uint.TryParse(
+                    var tmpD = tmpDep?.Length >= 4 && uint.TryParse(
                         tmpDep.Substring(0, tmpDep.Length - 4), out var t1) ? t1 : 0;
                     Lass[i].Location = tmpD;
                 }
@@ -215,6 +218,8 @@ namespace AUpload.Global.Methods
 
                     FinalLass = Lass.Except(invalidTns).ToList();
                 }
+                else
+                    FinalLass = Lass;
 
                 if (Config.MongoBase == "PHTForSLF")
                     MongoLoadForAlverix(FinalLass);
@@ -267,14 +272,14 @@ namespace AUpload.Global.Methods
                 var dataSet = DtSet;
                 var invalidTns = new List<AssortmentItemData>();
                 var Lass = new List<AssortmentItemData>();
+                foreach (DataTable table in dataSet.Tables)
+                {
+                    var Lass2 = AUpload.Parser.Methods.FenrevexParser.FenrevexToAss(table).ToList();
+                    Lass.AddRange(Lass2);
+                }
+
                 if (CheckRights.Methods.CheckRights.Check(Lass, AvalIds))
                 {
-                    foreach (DataTable table in dataSet.Tables)
-                    {
-                        var Lass2 = AUpload.Parser.Methods.FenrevexParser.FenrevexToAss(table).ToList();
-                        Lass.AddRange(Lass2);
-                    }
-
                     PrepareData(Lass);
                     var FinalLass = new List<AssortmentItemData>();
                     if (!ForceLoad)
@@ -307,9 +312,7 @@ namespace AUpload.Global.Methods
                         return await Task.Factory.StartNew(() => MongoLoadForAlverix(Lass));
                     }
 
-                    Task.Factory.StartNew(() => MongoLoad(Lass));
-                    return new Response()
-                    { code = "400", message = "Unknown!", title = "error", level = "error" };
+                    return await Task.Factory.StartNew(() => MongoLoad(invalidTns.Count > 0 ? FinalLass : Lass));
                 }
 
                 return new Response()
@@ -327,14 +330,14 @@ namespace AUpload.Global.Methods
             {
                 var invalidTns = new List<AssortmentItemData>();
                 var Lass = new List<AssortmentItemData>();
+                foreach (DataTable table in dataSet.Tables)
+                {
+                    var Lass2 = AUpload.Parser.Methods.FenrevexParser.FenrevexToAss(table).ToList();
+                    Lass.AddRange(Lass2);
+                }
+
                 if (CheckRights.Methods.CheckRights.Check(Lass, AvalIds))
                 {
-                    foreach (DataTable table in dataSet.Tables)
-                    {
-                        var Lass2 = AUpload.Parser.Methods.FenrevexParser.FenrevexToAss(table).ToList();
-                        Lass.AddRange(Lass2);
-                    }
-
                     PrepareData(Lass);
                     if (Lass.Where(x => !string.IsNullOrEmpty(x.TnId) && x.TnId.StartsWith("62")).Select(x => x.TnId)
                         .ToList().Count > 0)
@@ -394,9 +397,7 @@ namespace AUpload.Global.Methods
                         return await Task.Factory.StartNew(() => MongoLoadForAlverix(FinalLass));
                     }
 
-                    Task.Factory.StartNew(() => MongoLoad(FinalLass));
-                    return new Response()
-                    { code = "400", message = "Unknown!", title = "error", level = "error" };
+                    return await Task.Factory.StartNew(() => MongoLoad(FinalLass));
                 }
 
                 return new Response()
@@ -436,6 +437,7 @@ namespace AUpload.Global.Methods
 
                 var dataSet = DtSet;
                 var invalidTns = new List<AssortmentItemData>();
+                Response loaded = null;
                 foreach (DataTable table in dataSet.Tables)
                 {
                     var Lass_ECP =
@@ -451,12 +453,12 @@ namespace AUpload.Global.Methods
                         Lass_ECP[i].Location = null;
                         Lass.Add(JsonConvert.DeserializeObject<AssortmentItemData>(
                             JsonConvert.SerializeObject(Lass_ECP[i])));
-                        Lass[i].PharmId = uint.TryParse(tmpCl.ToString().Substring(0, tmpCl.ToString().Length - 4),
+                        Lass[i].PharmId = tmpCl >= 1000 && uint.TryParse(tmpCl.ToString().Substring(0, tmpCl.ToString().Length - 4),
                             out var t)
                             ? t
                             : 0;
                         Lass[i].PharmLogin = tmpCl.ToString();
-                        var tmpD = tmpDep != null && uint.TryParse(
+                        var tmpD = tmpDep?.Length >= 4 && uint.TryParse(
                             tmpDep.Substring(0, tmpDep.Length - 4), out var t1) ? t1 : 0;
                         Lass[i].Location = tmpD;
                     }
@@ -474,25 +476,28 @@ namespace AUpload.Global.Methods
 
                         FinalLass = Lass.Except(invalidTns).ToList();
                     }
+                    else
+                        FinalLass = Lass;
 
                     if (Config.MongoBase == "PHTForSLF")
                         MongoLoadForAlverix(FinalLass);
                     if (invalidTns.Count > 0)
                     {
                         await Task.Factory.StartNew(() => MongoLoad(FinalLass));
-                        return new Response()
+                        loaded = new Response()
                         {
                             code = "200",
                             message = "Данные были загружены не целиком. Проверить следующие товары: ",
                             title = "warning",
                             level = "warning"
                         };
+                        continue;
                     }
 
-                    return await Task.Factory.StartNew(() => MongoLoad(Lass));
+                    loaded = await Task.Factory.StartNew(() => MongoLoad(Lass));
                 }
 
-                return new Response()
+                return loaded ?? new Response()
                 { code = "400", message = "You have no rights!", title = "error", level = "error" };
             }
             catch (Exception e)
@@ -704,7 +709,7 @@ namespace AUpload.Global.Methods
                 }
 
                 for (var i = 0; i < Lass.Count; i++)
-                    if (resTNProp.graph.Count > 1)
+                    if (resTNProp.graph.Count > 0)
                     {
                         var tmpIds = resTNProp.graph.Where(x => x.ida.ToString() == Lass[i].TnId)
                             .Select(x => x.idb).ToList();
@@ -849,6 +854,7 @@ namespace AUpload.Global.Methods
             }
             catch (Exception e)
             {
+                throw;
             }
         }
     }

@@ -31,7 +31,7 @@ namespace AUpload.Global.Methods
         {
             try
             {
-                if (CheckRights.Methods.CheckRights.Check(Lass, AvalIds) || AvalIds == null)
+                if (AvalIds == null || CheckRights.Methods.CheckRights.Check(Lass, AvalIds))
                     return await Task.Factory.StartNew(() => MongoGet(Lass));
                 else return new Response { code = "400", message = "You have no rights!", title = "error", level = "error" };
             }
@@ -55,9 +55,9 @@ namespace AUpload.Global.Methods
                     Lass[i].PharmId = 0;
                     Lass[i].Location = null;
                     Lass_Search.Add(JsonConvert.DeserializeObject<AssortmentItemData>(JsonConvert.SerializeObject(Lass[i])));
-                    Lass_Search[i].PharmId = uint.TryParse(tmpCl.ToString().Substring(0, tmpCl.ToString().Length - 4), out uint res) ? res : 0;
+                    Lass_Search[i].PharmId = tmpCl >= 1000 && uint.TryParse(tmpCl.ToString().Substring(0, tmpCl.ToString().Length - 4), out uint res) ? res : 0;
                     Lass_Search[i].PharmLogin = tmpCl.ToString();
-                    uint resl = uint.TryParse(tmpDep.Substring(0, tmpDep.Length - 4), out uint resl1) ? resl1 : 0;
+                    uint resl = tmpDep?.Length >= 4 && uint.TryParse(tmpDep.Substring(0, tmpDep.Length - 4), out uint resl1) ? resl1 : 0;
                     Lass_Search[i].Location = resl;
                 }
                 return await Task.Factory.StartNew(() => MongoGet2_ECP(Lass_Search));
@@ -69,7 +69,8 @@ namespace AUpload.Global.Methods
             }
         }
         public static async Task<Response> Get2(List<AssortmentItemData> Lass, List<uint> AvalIds) =>
-            await Task.Factory.StartNew(() => MongoGet2(Lass));
+            AvalIds == null || CheckRights.Methods.CheckRights.Check(Lass, AvalIds) ? await Task.Factory.StartNew(() => MongoGet2(Lass))
+                : new Response { code = "400", message = "You have no rights!", title = "error", level = "error" };
 
         public static async Task<Response> Reserve(SaveOrder so)
         {
@@ -77,9 +78,9 @@ namespace AUpload.Global.Methods
             {
                 foreach (var i in so.order)
                 {
-                    GetAss ass = new() { PharmId = i.orderToSave.pharm_id };
                     foreach (var ii in i.orderToSave.drugs)
                     {
+                        GetAss ass = new() { PharmId = i.orderToSave.pharm_id };
                         if (!string.IsNullOrEmpty(ii.id))
                             ass.PackId = Config.Crypto.Encrypt((ii.id.StartsWith("67") && ii.id.Length > 7) ? ii.id : (uint.Parse(ii.id) + 670000000).ToString());
                         if (!string.IsNullOrEmpty(ii.drugstore_drug_id))
