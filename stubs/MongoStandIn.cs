@@ -1,7 +1,8 @@
 // Stand-in for a MongoDB server (none can be had here): speaks MongoDB's wire protocol on 127.0.0.1 to the real
 // MongoDB.Driver and keeps the databases in memory. It answers what the driver sends for AUpload's calls: the
 // handshake, ping, endSessions, killCursors, listCollections, create, createIndexes, listIndexes, insert, find,
-// aggregate ($match, $skip, $limit, $group with $sum), update ($set) and delete; anything else answers an error.
+// aggregate ($match, $skip, $limit, $group with $sum), update ($set, $inc of whole numbers) and delete, with $and and $or in
+// filters; anything else answers an error.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -221,8 +222,9 @@ namespace StandIns
                             var old = doc.DeepClone();
                             foreach (var op in u["u"].AsBsonDocument)
                             {
-                                if (op.Name != "$set") throw new NotSupportedException("update operator " + op.Name + " is not supported");
-                                foreach (var set in op.Value.AsBsonDocument) doc[set.Name] = set.Value;
+                                if (op.Name != "$set" && op.Name != "$inc") throw new NotSupportedException("update operator " + op.Name + " is not supported");
+                                foreach (var set in op.Value.AsBsonDocument)
+                                    doc[set.Name] = op.Name == "$set" ? set.Value : doc.GetValue(set.Name, 0).ToInt64() + set.Value.ToInt64();
                             }
                             if (!doc.Equals(old)) modified++;
                         }
@@ -290,9 +292,9 @@ namespace StandIns
         {
             foreach (var e in filter)
             {
-                if (e.Name == "$and")
+                if (e.Name == "$and" || e.Name == "$or")
                 {
-                    if (!e.Value.AsBsonArray.All(x => Matches(doc, x.AsBsonDocument))) return false;
+                    if (e.Name == "$and" ? !e.Value.AsBsonArray.All(x => Matches(doc, x.AsBsonDocument)) : !e.Value.AsBsonArray.Any(x => Matches(doc, x.AsBsonDocument))) return false;
                     continue;
                 }
                 if (e.Name.StartsWith("$") || e.Value is BsonDocument d && d.ElementCount > 0 && d.GetElement(0).Name.StartsWith("$"))

@@ -52,7 +52,7 @@ namespace AUpload.Upload.Mongo.Consts
                             _db.GetCollection<AssortmentItemData>(collectionName).Indexes.CreateMany(indexes);
                         }
                     }
-                    if (!currentCollections.Contains(Config.Collection[0]) && Config.MongoBase=="PHTForSLF")
+                    if (!currentCollections.Contains("assortiment") && Config.MongoBase=="PHTForSLF")
                     {
                         _db.CreateCollection("assortiment");
 

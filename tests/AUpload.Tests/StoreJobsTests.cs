@@ -6,6 +6,8 @@ using System.Threading.Tasks;
 using AUpload.Global.Methods;
 using AUpload.Global.Models;
 using AUpload.Upload.Mongo.Consts;
+using AUpload.Upload.Mongo.Methods;
+using AUpload.Upload.Mongo.Models;
 using MongoDB.Bson;
 using MongoDB.Driver;
 using SMReceipt.Global.Models;
@@ -118,6 +120,13 @@ namespace AUpload.Tests
                 r = await LoadAssortiment.Load(Data("pharmacy-1082.xlsx"), new List<uint> { 1082 }, false);
                 Assert.Equal("200", r.code);
                 Assert.Equal("N-1", Assert.Single(Docs("assortiment", 1082))["pharm_pack_id"]);
+
+                // a batch whose later item is stored already: that item is updated, not stored again
+                await LoadAssortiment.Load(new List<AssortmentItemData> { Item(1083, "U-1", "Аспирин", 3, 10) }, new List<uint> { 1083 });
+                await LoadAssortiment.Load(new List<AssortmentItemData> { Item(1083, "U-2", "Ибупрофен", 1, 1), Item(1083, "U-1", "Аспирин", 8, 10) }, new List<uint> { 1083 });
+                Assert.Single(Docs("assortiment", 1083), x => x["pharm_pack_id"] == "U-1");
+                var pharmacy = ExternalServices.DB.GetCollection<BsonDocument>("1083");
+                Assert.True(Eventually(() => pharmacy.Find(new BsonDocument("pharm_pack_id", "U-1")).FirstOrDefault()?["qty"] == 8));
             }
             finally
             {
@@ -181,10 +190,12 @@ namespace AUpload.Tests
             Assert.Equal("E-9", Assert.Single(r.data).PharmPackId);
 
             var change = new AssortmentItemData { PharmId = 1021, PharmPackId = "G-1", TradeName = "Ибупрофен", Barcode = "4607001000042", Quantity = 2 };
-            Assert.Equal("200", (await ChangeAssortiment.Change(new Input { Lass = new List<AssortmentItemData> { change }, AvalIds = new List<uint> { 1021 } })).code);
+            var change2 = new AssortmentItemData { PharmId = 1021, PharmPackId = "G-2", TradeName = "Аспирин", Quantity = 1 };
+            Assert.Equal("200", (await ChangeAssortiment.Change(new Input { Lass = new List<AssortmentItemData> { change, change2 }, AvalIds = new List<uint> { 1021 } })).code);
             Setup();
             r = await GetAssortiment.Get(new Input { Lass = new List<AssortmentItemData> { new AssortmentItemData { PharmId = 1021 } }, AvalIds = new List<uint> { 1021 } });
-            var g1 = Assert.Single(r.data);
+            Assert.Equal(2, r.data.Count);
+            var g1 = r.data.Single(x => x.PharmPackId == "G-1");
             Assert.Equal("620000002", g1.TnId);
             Assert.StartsWith("67", g1.PackId);
             Setup();
@@ -192,7 +203,11 @@ namespace AUpload.Tests
             Assert.Equal("G-1", Assert.Single(r.data).PharmPackId);
             Setup();
             r = await GetAssortiment.Get(new List<AssortmentItemData> { new AssortmentItemData { PharmId = 1021 } }, null);
-            Assert.Equal("G-1", Assert.Single(r.data).PharmPackId);
+            Assert.Equal(2, r.data.Count);
+            // the first page: skip 0, limit 1
+            Assert.Single(Ass_get.Check(new GetAss { PharmId = 1021, SetLimit = 1 }));
+            Assert.True(Eventually(() => Docs("assortiment", 1021).Count == 2));
+            Assert.Single(Ass_get.CheckFD_big(new GetAss { PharmId = 1021, SetLimit = 1 }));
         }
 
         [Fact]
@@ -205,6 +220,10 @@ namespace AUpload.Tests
             await GetAssortiment.Reserve(order);
             Assert.Equal(7, Doc("assortiment_small", 1031, "R-1")["qty_free"].ToInt64());
             Assert.Equal(3, Doc("assortiment_small", 1031, "R-2")["qty_free"].ToInt64());
+            order.order[0].orderToSave.drugs.RemoveAt(1);
+            order.order[0].orderToSave.drugs[0].packs = 1;
+            await GetAssortiment.Reserve(order);
+            Assert.Equal(6, Doc("assortiment_small", 1031, "R-1")["qty_free"].ToInt64()); // a second order takes from what is still free
         }
 
         [Fact]

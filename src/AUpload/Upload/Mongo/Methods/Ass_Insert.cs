@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using AUpload.Global.Models;
 using AUpload.Upload.Mongo.Consts;
@@ -31,7 +32,7 @@ public static class Ass_Insert
                 foreach (var i in qw)
                 {
                     var Ass2 = new AssItemData();
-                    Ass2 = JsonConvert.DeserializeObject<AssItemData>(JsonConvert.SerializeObject(i));
+                    Ass2 = JsonConvert.DeserializeObject<AssItemData>(JsonConvert.SerializeObject(ass));
                     Ass_upsert.UpdateAss(Ass2);
                 }
             }
@@ -68,7 +69,7 @@ public static class Ass_Insert
                 foreach (var i in qw)
                 {
                     var Ass2 = new AssItemData();
-                    Ass2 = JsonConvert.DeserializeObject<AssItemData>(JsonConvert.SerializeObject(i));
+                    Ass2 = JsonConvert.DeserializeObject<AssItemData>(JsonConvert.SerializeObject(ass));
                     Ass_upsert.UpdateAss(Ass2);
                 }
             }
@@ -104,7 +105,7 @@ public static class Ass_Insert
             {
                 foreach (var i in qw)
                 {
-                    Ass_upsert.UpdateAssFD(i);
+                    Ass_upsert.UpdateAssFD(ass);
                 }
             }
             else
@@ -167,8 +168,8 @@ public static class Ass_Insert
         {
             var collection = ExternalServices.DB.GetCollection<AssItemData>(Config.Collection[0]);
 
-            var filter1 = new BsonDocument("$and", new BsonArray { new BsonDocument("pharm_pack_id", Lass1[0].PharmPackId) ,
-            new BsonDocument("pharm_id", Lass1[0].PharmId) });
+            var filter1 = new BsonDocument("$or", new BsonArray(Lass1.Select(x => new BsonDocument("$and", new BsonArray { new BsonDocument("pharm_pack_id", x.PharmPackId) ,
+            new BsonDocument("pharm_id", x.PharmId) }))));
             var qw = collection.Find(filter1).ToList();
             if (collection.Find(filter1).CountDocuments() > 0)
             {
@@ -237,10 +238,7 @@ public static class Ass_Insert
                         var Ass3q = new AssFD();
                         Ass3q = JsonConvert.DeserializeObject<AssFD>(JsonConvert.SerializeObject(i));
                         InSertToAssAsyncFD(Ass3q);
-
-                        return null;
                     }
-                    return null;
                 }
                 return null;
             }
@@ -279,10 +277,7 @@ public static class Ass_Insert
                     if (collection.Find(filter11).CountDocuments() > 0)
                     {
                         InSertToAssAsyncFD(i);
-
-                        return null;
                     }
-                    return null;
                 }
                 return null;
             }

@@ -32,7 +32,7 @@ namespace AUpload.Upload.Mongo.Methods
                         }
                     );
                 var assortiment = new List<AssItemData>();
-                if (getP.SetSkip != 0 && getP.SetLimit != 0)
+                if (getP.SetLimit != 0)
                     assortiment = assortimentDb.Find(filter).Skip(getP.SetSkip).Limit(getP.SetLimit).ToList(CancellationToken.None);
                 else
                     assortiment = assortimentDb.Find(filter).ToList(CancellationToken.None);
@@ -72,7 +72,7 @@ namespace AUpload.Upload.Mongo.Methods
                         }
                     );
                 var assortiment = new List<AssItemData>();
-                if (getP.SetSkip != 0 && getP.SetLimit != 0)
+                if (getP.SetLimit != 0)
                     assortiment = assortimentDb.Find(filter).Skip(getP.SetSkip).Limit(getP.SetLimit).ToList(CancellationToken.None);
                 else
                     assortiment = assortimentDb.Find(filter).ToList(CancellationToken.None);
@@ -117,13 +117,13 @@ namespace AUpload.Upload.Mongo.Methods
                                             }
                                             );
                 var assortiment = new List<AssFD>();
-                if (getP.SetSkip != 0 && getP.SetLimit != 0)
+                if (getP.SetLimit != 0)
                     assortiment = assortimentDb.Find(filter).Skip(getP.SetSkip).Limit(getP.SetLimit).ToList(CancellationToken.None);
                 else
                     assortiment = assortimentDb.Find(filter).ToList(CancellationToken.None);
                 if (assortimentDb.Find(filter).CountDocuments(CancellationToken.None) > 0)
                 {
-                    var update = Builders<AssFD>.Update.Set("qty_free", assortiment[0].Quantity - getP.Quantity);
+                    var update = Builders<AssFD>.Update.Inc("qty_free", -getP.Quantity);
                     assortimentDb.UpdateOne(filter, update);
                     return null;
                 }
@@ -162,7 +162,7 @@ namespace AUpload.Upload.Mongo.Methods
                 else
                     filter = new BsonDocument("pharm_id", int.Parse(getP.PharmId.Value.ToString()));
                 var assortiment = new List<AssItemData>();
-                if (getP.SetSkip != 0 && getP.SetLimit != 0)
+                if (getP.SetLimit != 0)
                     assortiment = assortimentDb.Find(filter).Skip(getP.SetSkip).Limit(getP.SetLimit).ToList(CancellationToken.None);
                 else
                     assortiment = assortimentDb.Find(filter).ToList(CancellationToken.None);
@@ -191,7 +191,7 @@ namespace AUpload.Upload.Mongo.Methods
                                         }
                                         );
                 var assortiment = new List<AssItemData>();
-                if (getP.SetSkip != 0 && getP.SetLimit != 0)
+                if (getP.SetLimit != 0)
                     assortiment = assortimentDb.Find(filter).Skip(getP.SetSkip).Limit(getP.SetLimit).ToList(CancellationToken.None);
                 else
                     assortiment = assortimentDb.Find(filter).ToList(CancellationToken.None);

@@ -7,6 +7,7 @@ namespace AUpload.Upload.MySQL.Consts
         public static void TestParam(List<Global.Models.AssortmentItemData> Lass)
         {
             var i = Lass[0];
+            SQLCommands.ToPharmRange.Parameters.Clear();
             SQLCommands.ToPharmRange.Parameters.AddRange(((Global.BaseReflection)i).ListProperties().ToArray());
         }
     }

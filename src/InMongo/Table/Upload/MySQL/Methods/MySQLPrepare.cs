@@ -11,6 +11,7 @@ namespace AUpload.Upload.MySQL.Methods
             SQLParams.TestParam(Lass);
             SQLCommands.ToPharmRange.CommandText = SQLCommands.CommandText;
             SQLCommands.ToPharmRange.Connection = new MySqlConnection(Config.SQLConnStr);
+            SQLCommands.ToPharmRange.Connection.Open();
             SQLCommands.ToPharmRange.ExecuteNonQuery();
 
         }
