@@ -27,7 +27,7 @@ namespace AUpload.Global
             try
             {
                 var prop = this.GetType().GetProperty(PropName);
-                ret = prop.GetValue(this).ToString();
+                ret = prop.GetValue(this)?.ToString();
             }
             catch (Exception ex)
             {
@@ -42,9 +42,9 @@ namespace AUpload.Global
             {
                 var prop = this.GetType().GetProperty(PropName);
                 Type preCSType = prop.PropertyType;
-                Type propType = preCSType.GenericTypeArguments[0];
+                Type propType = Nullable.GetUnderlyingType(preCSType) ?? preCSType;
                 prop.SetValue(this, Convert.ChangeType(Val, propType));
-                ret = prop.GetValue(this).ToString();
+                ret = prop.GetValue(this)?.ToString();
             }
             catch(Exception ex)
             {
@@ -58,7 +58,7 @@ namespace AUpload.Global
             try
             {
                 var prop = this.GetType().GetProperty(PropName);
-                ret = prop.PropertyType.GenericTypeArguments[0];
+                ret = Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType;
             }
             catch (Exception)
             {
@@ -88,7 +88,7 @@ namespace AUpload.Global
             try
             {
                 var prop = this.GetType().GetProperty(values[index]);
-                ret = prop.GetValue(this).ToString();
+                ret = prop.GetValue(this)?.ToString();
             }
             catch (Exception ex)
             {
@@ -104,9 +104,9 @@ namespace AUpload.Global
             {
                 var prop = this.GetType().GetProperty(values[index]);
                 Type preCSType = prop.PropertyType;
-                Type propType = preCSType.GenericTypeArguments[0];
+                Type propType = Nullable.GetUnderlyingType(preCSType) ?? preCSType;
                 prop.SetValue(this, Convert.ChangeType(Val, propType));
-                ret = prop.GetValue(this).ToString();
+                ret = prop.GetValue(this)?.ToString();
             }
             catch (Exception ex)
             {

@@ -41,7 +41,7 @@ namespace AUpload.Tests
         [Fact]
         public void ToXml_WritesTheItem()
         {
-            var xml = new ItemData { PharmId = 1001, PharmPackId = "A-1" }.ToXml(100);
+            var xml = new ItemData { PharmId = 1001, PharmPackId = "A-1" }.ToXml(1000);
             Assert.Contains("<PharmId>1001</PharmId>", xml);
             Assert.Contains("<PharmPackId>A-1</PharmPackId>", xml);
         }
@@ -59,6 +59,11 @@ namespace AUpload.Tests
             Assert.Equal("12,5", item.SetValueOfPropertyByIndex(index, "12,5"));
             Assert.Equal(12.5f, ((AssortmentItemData)item).SellingPrice);
             Assert.Equal("12,5", item.GetValueOfPropertyByIndex(index));
+
+            // plain (not nullable) properties, and a property that holds nothing
+            Assert.Equal("Аспирин", item.SetValueOfProperty("TradeName", "Аспирин"));
+            Assert.Equal("A-1", item.SetValueOfPropertyByIndex(item.GetKeys().Single(x => x.Value == "PharmPackId").Key, "A-1"));
+            Assert.Null(item.ValueOfProperty("Barcode"));
 
             Assert.StartsWith("No Such Property!", item.ValueOfProperty("NoSuchName"));
             Assert.StartsWith("No Such Property!", item.SetValueOfProperty("Quantity", "many"));

@@ -33,7 +33,7 @@ namespace AUpload.Global.Models
             {
                 serializer.Serialize(writer, this);
                 ret = writer.ToString();
-                if (ret.Length > 5000)
+                if (ret.Length > maxLength)
                     ret = ret.Substring(0, maxLength);
             }
             return ret;
