@@ -186,7 +186,7 @@ namespace AUpload.Global.Methods
                             fp.Dosage = ass.Dosage;
                             fp.Quantity = ass.Quantity.ToString();
                             ass.PackId = (670000000u + SMBarcode.Drug.GetMasterIdLib67(fp)).ToString();
-                            if ((ass.PackId == "" || ass.PackId == null && ass.TnId != "") || !string.IsNullOrEmpty(ass.TnId))
+                            if ((ass.PackId == "" || ass.PackId == null || ass.PackId == "670000000") && !string.IsNullOrEmpty(ass.TnId)) // GetMasterIdLib67 answers 0 for no pack
                             {
                                 ass.PackId = (670000000 + (UInt32.TryParse(SMBarcode.UMKBGetInfo.createDrug(ass.TradeName, ass.Barcode), out uint v) ? v : 00000000)).ToString();
                             }
@@ -194,7 +194,7 @@ namespace AUpload.Global.Methods
                         }
                         if (ass.DVId == null || ass.DVId == "")
                         {
-                            ResultSemantic rs1 = SemanticS.SemReq(52, 1600, ass.TnId + 620000000.ToString(), 1, 241);
+                            ResultSemantic rs1 = SemanticS.SemReq(52, 1600, Config.Crypto.Decrypt(ass.TnId), 1, 241);
                             string name = "";
                             if (rs1.graph.Count > 1)
                             {
@@ -209,10 +209,10 @@ namespace AUpload.Global.Methods
                                     ass.DVId = Config.Crypto.Encrypt(rs1.graph[1].idb);
                                 }
                             }
-                            ResultSemantic rs2 = SemanticS.SemReq(67, 1616, 670000000.ToString() + ass.PackId);
+                            ResultSemantic rs2 = SemanticS.SemReq(67, 1616, Config.Crypto.Decrypt(ass.PackId));
                             if (rs2.graph.Count > 0)
                             {
-                                ResultSemantic rs3 = SemanticS.SemReq(34, 1627, rs2.graph[1].idb.ToString());
+                                ResultSemantic rs3 = SemanticS.SemReq(34, 1627, rs2.graph[0].idb.ToString());
                                 int form_id = 0;
                                 string form_n = "";
                                 string type = "";
@@ -236,7 +236,7 @@ namespace AUpload.Global.Methods
             }
             catch (Exception)
             {
-
+                throw;
             }
         }
 

@@ -54,6 +54,7 @@ namespace AUpload.Global.Methods
 
                 DataSet dataSet = DtSet;
                 List<string> invalidTns = new List<string>();
+                Response removed = null;
                 foreach (DataTable table in dataSet.Tables)
                 {
                     var Lass = FenrevexParser.FenrevexToAss(table).ToList();
@@ -69,7 +70,8 @@ namespace AUpload.Global.Methods
 
                         if(Config.MongoBase == "GalleLor")
 							Task.Factory.StartNew(() => MongoRemForD(Lass));
-                        return await Task.Factory.StartNew(() => MongoRemove(Lass));
+                        removed = await Task.Factory.StartNew(() => MongoRemove(Lass));
+                        continue;
                     }
 
                     return new Response
@@ -81,7 +83,7 @@ namespace AUpload.Global.Methods
                     };
                 }
 
-                return new Response
+                return removed ?? new Response
                 {
                     code = "400",
                     message = "You have no rights!",
@@ -150,7 +152,8 @@ namespace AUpload.Global.Methods
                 foreach (var xp in Lass)
                 {
                     var assD = JsonConvert.DeserializeObject<AUpload.Upload.Mongo.Models.AssItemData>(JsonConvert.SerializeObject(xp));
-                    Task.Run(() => Ass_delete.Delete(assD));
+                    var ex = Ass_delete.Delete(assD);
+                    if (ex != null) throw ex;
                 }
 
                 return new Response
@@ -236,7 +239,7 @@ namespace AUpload.Global.Methods
 
 					if(ass.DVId == null || ass.DVId == "")
 					{
-						ResultSemantic req = SemanticS.SemReq(52, 1600, (ass.TnId + 620000000).ToString(), 1, 241);
+						ResultSemantic req = SemanticS.SemReq(52, 1600, Config.Crypto.Decrypt(ass.TnId), 1, 241);
 						string dv = "";
 						if (req.graph.Count > 1)
 						{
@@ -252,7 +255,7 @@ namespace AUpload.Global.Methods
 								ass.DVId = Config.Crypto.Encrypt(req.graph[1].idb);
 							}
 						}
-						ResultSemantic addMean = SemanticS.SemReq(67, 1616, (670000000 + ass.PackId).ToString());
+						ResultSemantic addMean = SemanticS.SemReq(67, 1616, Config.Crypto.Decrypt(ass.PackId));
 						if (addMean.graph.Count > 1)
 						{
 							ResultSemantic dig = SemanticS.SemReq(34, 1627, addMean.graph[1].idb.ToString());

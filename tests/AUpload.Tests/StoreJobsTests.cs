@@ -127,6 +127,10 @@ namespace AUpload.Tests
                 Assert.Single(Docs("assortiment", 1083), x => x["pharm_pack_id"] == "U-1");
                 var pharmacy = ExternalServices.DB.GetCollection<BsonDocument>("1083");
                 Assert.True(Eventually(() => pharmacy.Find(new BsonDocument("pharm_pack_id", "U-1")).FirstOrDefault()?["qty"] == 8));
+                // quantity and price both changed: both stored
+                await LoadAssortiment.Load(new List<AssortmentItemData> { Item(1083, "U-1", "Аспирин", 9, 20) }, new List<uint> { 1083 });
+                Assert.True(Eventually(() => pharmacy.Find(new BsonDocument("pharm_pack_id", "U-1")).FirstOrDefault()?["price"] == 20));
+                Assert.Equal(9, pharmacy.Find(new BsonDocument("pharm_pack_id", "U-1")).Single()["qty"].ToInt64());
             }
             finally
             {
@@ -197,7 +201,10 @@ namespace AUpload.Tests
             Assert.Equal(2, r.data.Count);
             var g1 = r.data.Single(x => x.PharmPackId == "G-1");
             Assert.Equal("620000002", g1.TnId);
-            Assert.StartsWith("67", g1.PackId);
+            Assert.Equal("670000004", g1.PackId); // the catalogue's pack of the barcode, no new drug
+            Assert.StartsWith("52", g1.DVId);
+            Assert.Equal(Crypto.Encrypt("690000001"), g1.form);
+            Assert.Equal(Crypto.Encrypt("260000001"), g1.method);
             Setup();
             r = await GetAssortiment.Get(new List<AssortmentItemData> { new AssortmentItemData { PharmId = 1021, TradeName = "ибупрофен" } }, new List<uint> { 1021 });
             Assert.Equal("G-1", Assert.Single(r.data).PharmPackId);
@@ -276,6 +283,13 @@ namespace AUpload.Tests
             Assert.Equal("303", r.code);
             Assert.Contains("NotEnough of W-1", r.message);
             Assert.Equal(8, Doc("assortiment", 1051, "W-1")["qty"].ToInt64());
+
+            // by pack, across two batches of it: 7 of 5 + 5 leaves 0 and 3
+            await LoadAssortiment.Load(new List<AssortmentItemData> { Item(1052, "W-2", "Ибупрофен", 5, 50), Item(1052, "W-3", "Ибупрофен", 5, 50) }, new List<uint> { 1052 });
+            off = new Input { Lass = new List<AssortmentItemData> { new AssortmentItemData { PharmId = 1052, PackId = Crypto.Encrypt("670000003"), Quantity = 7, QuantityFree = 7 } }, AvalIds = new List<uint> { 1052 } };
+            Assert.Equal("200", (await ChangeAssortiment.WriteOff(off)).code);
+            foreach (var name in new[] { "assortiment", "assortiment_small" })
+                Assert.Equal(new long[] { 0, 3 }, new[] { "W-2", "W-3" }.Select(x => Doc(name, 1052, x)["qty"].ToInt64()));
         }
 
         [Fact]
@@ -289,12 +303,12 @@ namespace AUpload.Tests
             Assert.NotNull(Doc("assortiment", 1061, "M-2"));
 
             Setup();
-            await LoadAssortiment.Load(new Input { Lass = new List<AssortmentItemData> { Item(1005, "R-1", "Парацетамол", 1, 1), Item(1005, "R-2", "Ибупрофен", 1, 1) }, AvalIds = new List<uint> { 1005 } });
+            await LoadAssortiment.Load(new Input { Lass = new List<AssortmentItemData> { Item(1005, "R-1", "Парацетамол", 1, 1), Item(1005, "R-2", "Ибупрофен", 1, 1), Item(1005, "R-3", "Аспирин", 1, 1) }, AvalIds = new List<uint> { 1005 } });
             var pharmacy = ExternalServices.DB.GetCollection<BsonDocument>("1005");
-            Assert.True(Eventually(() => pharmacy.CountDocuments(new BsonDocument()) == 2));
-            r = await RemoveAssortiment.Remove(Data("remove.xlsx"), new List<uint> { 1005 });
+            Assert.True(Eventually(() => pharmacy.CountDocuments(new BsonDocument()) == 3));
+            r = await RemoveAssortiment.Remove(Data("remove.xlsx"), new List<uint> { 1005 }); // R-1 on the first sheet, R-3 on the second
             Assert.Equal("200", r.code);
-            Assert.True(Eventually(() => pharmacy.CountDocuments(new BsonDocument()) == 1));
+            Assert.Equal(1, pharmacy.CountDocuments(new BsonDocument()));
             Assert.Equal("R-2", pharmacy.Find(new BsonDocument()).Single()["pharm_pack_id"]);
 
             r = await RemoveAssortiment.Remove(new List<AssortmentItemData> { new AssortmentItemData { PharmId = 1061, PharmPackId = "M-2" } }, new List<uint> { 1 });

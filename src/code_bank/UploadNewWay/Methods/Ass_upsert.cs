@@ -65,14 +65,14 @@ namespace AUpload.Upload.Mongo.Methods
                     var update = Builders<AssItemData>.Update.Set("qty", ass.Quantity);
                     foreach (var item in result)
                     {
-                        if (item.Quantity != ass.Quantity)
+                        if (item.Quantity != ass.Quantity && item.SellingPrice == ass.SellingPrice)
                         {
 
                             update = Builders<AssItemData>.Update.Set("qty", ass.Quantity);
 
                             collectionbranch.UpdateOne(filterpharmid, update);
                         }
-                        else if (item.SellingPrice != ass.SellingPrice)
+                        else if (item.SellingPrice != ass.SellingPrice && item.Quantity == ass.Quantity)
                         {
 
                             update = Builders<AssItemData>.Update.Set("price", ass.SellingPrice);
@@ -122,14 +122,14 @@ namespace AUpload.Upload.Mongo.Methods
                     var update = Builders<AssFD>.Update.Set("qty", ass.Quantity);
                     foreach (var item in result)
                     {
-                        if (item.Quantity != ass.Quantity)
+                        if (item.Quantity != ass.Quantity && item.SellingPrice == ass.SellingPrice)
                         {
 
                             update = Builders<AssFD>.Update.Set("qty", ass.Quantity);
 
                             collectionbranch.UpdateOne(filterpharmid, update);
                         }
-                        else if (item.SellingPrice != ass.SellingPrice)
+                        else if (item.SellingPrice != ass.SellingPrice && item.Quantity == ass.Quantity)
                         {
 
                             update = Builders<AssFD>.Update.Set("price", ass.SellingPrice);
@@ -368,17 +368,17 @@ namespace AUpload.Upload.Mongo.Methods
 
                     if (!flag)
                     {
-                        long sumquantityfree = result.Sum(x => x.QuantityFree.Value);
+                        long sumquantityfree = result.Sum(x => x.QuantityFree ?? 0);
                         if (sumquantityfree >= ass.Quantity && ass.Quantity is not null)
                         {
                             flag = true;
                             foreach (var item in result)
                             {
 
-
-                                var update = Builders<AssFD>.Update.Set("qty", item.Quantity - ass.QuantityFree);
-                                var update2 = Builders<AssFD>.Update.Set("qty_free", item.QuantityFree - ass.QuantityFree);
-                                ass.Quantity = ass.Quantity - item.QuantityFree;
+                                var take = Math.Min(ass.Quantity.Value, item.QuantityFree ?? 0);
+                                var update = Builders<AssFD>.Update.Set("qty", item.Quantity - take);
+                                var update2 = Builders<AssFD>.Update.Set("qty_free", item.QuantityFree - take);
+                                ass.Quantity = ass.Quantity - take;
                                 filterpharmid.Set("pharm_pack_id", item.PharmPackId);
 
 
@@ -459,15 +459,16 @@ namespace AUpload.Upload.Mongo.Methods
 
                     if (!flag)
                     {
-                        long sumquantityfree = result.Sum(x => x.QuantityFree.Value);
+                        long sumquantityfree = result.Sum(x => x.QuantityFree ?? 0);
                         if (sumquantityfree >= ass.Quantity && ass.Quantity is not null)
                         {
                             flag = true;
                             foreach (var item in result)
                             {
-                                var update = Builders<AssItemData>.Update.Set("qty", item.Quantity - ass.QuantityFree);
-                                var update2 = Builders<AssItemData>.Update.Set("qty_free", item.QuantityFree - ass.QuantityFree);
-                                ass.Quantity = ass.Quantity - item.QuantityFree;
+                                var take = Math.Min(ass.Quantity.Value, item.QuantityFree ?? 0);
+                                var update = Builders<AssItemData>.Update.Set("qty", item.Quantity - take);
+                                var update2 = Builders<AssItemData>.Update.Set("qty_free", item.QuantityFree - take);
+                                ass.Quantity = ass.Quantity - take;
                                 filterpharmid.Set("pharm_pack_id", item.PharmPackId);
 
                                 collectionbranch.UpdateOne(filterpharmid, update);
