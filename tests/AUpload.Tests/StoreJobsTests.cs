@@ -252,7 +252,7 @@ namespace AUpload.Tests
         [Fact]
         public async Task ChangeInput_FindsTheIdsAndStoresInThePharmacy()
         {
-            var item = new AssortmentItemData { PharmId = 1042, PharmPackId = "C-2", TradeName = "Аспирин", Barcode = "4600000000099", Quantity = 4 };
+            var item = new AssortmentItemData { PharmId = 1042, PharmPackId = "C-2", TradeName = "Аспирин", Name = "Аспирин Кардио 100 мг", Barcode = "4600000000099", Quantity = 4 };
             var noBarcode = new AssortmentItemData { PharmId = 1042, PharmPackId = "C-3", TradeName = "Парацетамол", Quantity = 2 };
             var r = await ChangeAssortiment.Change(new Input { Lass = new List<AssortmentItemData> { item, noBarcode }, AvalIds = new List<uint> { 1042 } });
             Assert.Equal("200", r.code);
