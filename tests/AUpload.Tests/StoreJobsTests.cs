@@ -30,12 +30,13 @@ namespace AUpload.Tests
         [Fact]
         public void Setup_OpensTheStoresWithTheirIndexes()
         {
+            // DBForD first: only when it opens the database does assortiment_small get its own indexes (DB makes it with the pharmacy ones)
+            var small = ExternalServices.DBForD.GetCollection<BsonDocument>("assortiment_small").Indexes.List().ToList().Select(x => x["name"].AsString);
             var names = ExternalServices.DB.ListCollectionNames().ToList();
             Assert.Contains("assortiment", names);
             Assert.Contains("assortiment_small", names);
             var big = ExternalServices.DBForD.GetCollection<BsonDocument>("assortiment").Indexes.List().ToList().Select(x => x["name"].AsString);
             Assert.Equal(new[] { "_id_", "barcode_1", "pharm_id_1", "pharm_pack_id_1", "trade_name_1" }, big.OrderBy(x => x));
-            var small = ExternalServices.DBForD.GetCollection<BsonDocument>("assortiment_small").Indexes.List().ToList().Select(x => x["name"].AsString);
             Assert.Contains("tn_id_1", small);
             Assert.Contains("qty_free_1", small);
 
@@ -196,6 +197,7 @@ namespace AUpload.Tests
             var change = new AssortmentItemData { PharmId = 1021, PharmPackId = "G-1", TradeName = "Ибупрофен", Barcode = "4607001000042", Quantity = 2 };
             var change2 = new AssortmentItemData { PharmId = 1021, PharmPackId = "G-2", TradeName = "Аспирин", Quantity = 1 };
             Assert.Equal("200", (await ChangeAssortiment.Change(new Input { Lass = new List<AssortmentItemData> { change, change2 }, AvalIds = new List<uint> { 1021 } })).code);
+            Assert.True(Eventually(() => Docs("assortiment", 1021).Count == 2)); // written in the background to Config.Collection[0], which Get replaces
             Setup();
             r = await GetAssortiment.Get(new Input { Lass = new List<AssortmentItemData> { new AssortmentItemData { PharmId = 1021 } }, AvalIds = new List<uint> { 1021 } });
             Assert.Equal(2, r.data.Count);
@@ -213,7 +215,6 @@ namespace AUpload.Tests
             Assert.Equal(2, r.data.Count);
             // the first page: skip 0, limit 1
             Assert.Single(Ass_get.Check(new GetAss { PharmId = 1021, SetLimit = 1 }));
-            Assert.True(Eventually(() => Docs("assortiment", 1021).Count == 2));
             Assert.Single(Ass_get.CheckFD_big(new GetAss { PharmId = 1021, SetLimit = 1 }));
         }
 
@@ -265,7 +266,7 @@ namespace AUpload.Tests
             Assert.Equal("4600000000099", SMBarcode.FPCache.FpCache[packId].Barcode);
             Assert.True(SMBarcode.FPCache.BarcodeCache.ContainsKey("4600000000099"));
             Assert.Equal("4600000000099", FPCache.FpCache[packId].Barcode);
-            Assert.True(Eventually(() => Doc("assortiment", 1042, "C-2") != null));
+            Assert.True(Eventually(() => Docs("assortiment", 1042).Count == 2));
         }
 
         [Fact]
