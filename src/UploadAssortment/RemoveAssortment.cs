@@ -144,6 +144,7 @@ namespace AUpload.Global.Methods
 
         private static Response MongoRemove(List<AssItemData> Lass)
         {
+            var collections = Config.Collection;
             try
             {
                 Config.Collection = new List<string>();
@@ -172,6 +173,10 @@ namespace AUpload.Global.Methods
                     title = "error",
                     level = "error",
                 };
+            }
+            finally
+            {
+                Config.Collection = collections;
             }
         }
 

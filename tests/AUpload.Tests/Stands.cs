@@ -39,7 +39,7 @@ namespace AUpload.Tests
             FPCache.FillFPCache();
         }
 
-        // Config.Setup again before each job: GetAssortiment and RemoveAssortiment replace Config.Collection.
+        // Config.Setup, as the calling API does at its start; StoreJobsTests calls it again before each test.
         public static void Setup()
         {
             CultureInfo.CurrentCulture = new CultureInfo("ru-RU");

@@ -198,7 +198,6 @@ namespace AUpload.Tests
             var change2 = new AssortmentItemData { PharmId = 1021, PharmPackId = "G-2", TradeName = "Аспирин", Quantity = 1 };
             Assert.Equal("200", (await ChangeAssortiment.Change(new Input { Lass = new List<AssortmentItemData> { change, change2 }, AvalIds = new List<uint> { 1021 } })).code);
             Assert.True(Eventually(() => Docs("assortiment", 1021).Count == 2)); // written in the background to Config.Collection[0], which Get replaces
-            Setup();
             r = await GetAssortiment.Get(new Input { Lass = new List<AssortmentItemData> { new AssortmentItemData { PharmId = 1021 } }, AvalIds = new List<uint> { 1021 } });
             Assert.Equal(2, r.data.Count);
             var g1 = r.data.Single(x => x.PharmPackId == "G-1");
@@ -207,10 +206,8 @@ namespace AUpload.Tests
             Assert.StartsWith("52", g1.DVId);
             Assert.Equal(Crypto.Encrypt("690000001"), g1.form);
             Assert.Equal(Crypto.Encrypt("260000001"), g1.method);
-            Setup();
             r = await GetAssortiment.Get(new List<AssortmentItemData> { new AssortmentItemData { PharmId = 1021, TradeName = "ибупрофен" } }, new List<uint> { 1021 });
             Assert.Equal("G-1", Assert.Single(r.data).PharmPackId);
-            Setup();
             r = await GetAssortiment.Get(new List<AssortmentItemData> { new AssortmentItemData { PharmId = 1021 } }, null);
             Assert.Equal(2, r.data.Count);
             // the first page: skip 0, limit 1
@@ -222,6 +219,7 @@ namespace AUpload.Tests
         public async Task Reserve_LowersTheFreeQuantity()
         {
             await LoadAssortiment.Load(new List<AssortmentItemData> { Item(1031, "R-1", "Парацетамол", 10, 50), Item(1031, "R-2", "Ибупрофен", 5, 40) }, new List<uint> { 1031 });
+            await GetAssortiment.Get(new List<AssortmentItemData> { new AssortmentItemData { PharmId = 1031 } }, null); // a read leaves the next job its stores
             var order = new SaveOrder();
             order.order.Add(new OrderItem { orderToSave = new OrderToSave { pharm_id = 1031, drugs = new List<OrderDrug> {
                 new OrderDrug { id = "1", drugstore_drug_id = "R-1", packs = 3 }, new OrderDrug { id = "3", packs = 2 } } } });
@@ -303,10 +301,10 @@ namespace AUpload.Tests
             Assert.Null(Doc("assortiment_small", 1061, "M-1"));
             Assert.NotNull(Doc("assortiment", 1061, "M-2"));
 
-            Setup();
             await LoadAssortiment.Load(new Input { Lass = new List<AssortmentItemData> { Item(1005, "R-1", "Парацетамол", 1, 1), Item(1005, "R-2", "Ибупрофен", 1, 1), Item(1005, "R-3", "Аспирин", 1, 1) }, AvalIds = new List<uint> { 1005 } });
             var pharmacy = ExternalServices.DB.GetCollection<BsonDocument>("1005");
             Assert.True(Eventually(() => pharmacy.CountDocuments(new BsonDocument()) == 3));
+            Assert.Equal(3, Docs("assortiment_small", 1005).Count);
             r = await RemoveAssortiment.Remove(Data("remove.xlsx"), new List<uint> { 1005 }); // R-1 on the first sheet, R-3 on the second
             Assert.Equal("200", r.code);
             Assert.Equal(1, pharmacy.CountDocuments(new BsonDocument()));

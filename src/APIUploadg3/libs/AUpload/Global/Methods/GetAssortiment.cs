@@ -100,6 +100,7 @@ namespace AUpload.Global.Methods
         }
         static Response MongoGet(List<AssortmentItemData> Lass)
         {
+            var collections = Config.Collection;
             try
             {
                 Response resp = new() { code = "200", title = "success", level = "success" };
@@ -119,6 +120,10 @@ namespace AUpload.Global.Methods
             catch (Exception e)
             {
                 return new Response { code = "400", message = e.Message, title = "error", level = "error" };
+            }
+            finally
+            {
+                Config.Collection = collections;
             }
         }
 
