@@ -197,7 +197,7 @@ namespace AUpload.Tests
             var change = new AssortmentItemData { PharmId = 1021, PharmPackId = "G-1", TradeName = "Ибупрофен", Barcode = "4607001000042", Quantity = 2 };
             var change2 = new AssortmentItemData { PharmId = 1021, PharmPackId = "G-2", TradeName = "Аспирин", Quantity = 1 };
             Assert.Equal("200", (await ChangeAssortiment.Change(new Input { Lass = new List<AssortmentItemData> { change, change2 }, AvalIds = new List<uint> { 1021 } })).code);
-            Assert.True(Eventually(() => Docs("assortiment", 1021).Count == 2)); // written in the background to Config.Collection[0], which Get replaces
+            Assert.True(Eventually(() => Docs("assortiment", 1021).Count == 2)); // written in the background to Config.Collection[0], which Get replaces while it runs
             r = await GetAssortiment.Get(new Input { Lass = new List<AssortmentItemData> { new AssortmentItemData { PharmId = 1021 } }, AvalIds = new List<uint> { 1021 } });
             Assert.Equal(2, r.data.Count);
             var g1 = r.data.Single(x => x.PharmPackId == "G-1");
