@@ -7,7 +7,6 @@ namespace ExcelDataReader
 {
     public class ExcelDataSetConfiguration
     {
-        public bool UseColumnDataType { get; set; } = true;
         public Func<IExcelDataReader, ExcelDataTableConfiguration> ConfigureDataTable { get; set; }
     }
 

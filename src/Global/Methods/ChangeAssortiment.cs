@@ -107,15 +107,14 @@ namespace AUpload.Global.Methods
                 var ex = new Exception[l];
                 for (int i = 0; i < l; i++)   
                     ex[i] = Ass_upsert.WriteOff(JsonConvert.DeserializeObject<AssItemData>(JsonConvert.SerializeObject(Lass[i])));
-                var ret =  new Response()
+                return new Response()
                 {
                     code = ex.Where<Exception>(x => x != null).Count() > 0 ? "303" : "200",
                     title = "success",
                     level = "success",
                     message = string.Join("; ", ex.Where<Exception>(x => x != null).Select(x => x.Message)),
                     sticky = false
-                }; 
-                return ret;
+                };
             }
             catch(Exception e)
             {

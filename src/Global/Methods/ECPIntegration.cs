@@ -19,12 +19,10 @@ namespace AUpload.Global.Methods
             IxdetroAnswer ixdetro = new IxdetroAnswer { alert = new UMKBRequests.Alert { code = "200", title = "success", level = "success" },
                 counts = new Dictionary<ulong, Dictionary<ulong, ulong>>(), names = new Dictionary<ulong, string>() };
             FPCache.ReqCache.Add(data);
-            List<AssortmentItemData> lid = new List<AssortmentItemData>();
             foreach(ulong j in data.tn)
             {
                 GetAss S = new GetAss();
                 S.TnId = Config.Crypto.Encrypt(j.ToString());
-                lid.Add(S);
                 var ass = Ass_get.CheckTn(S);
                 foreach (var a in ass ?? new List<AssItemData>())
                 {

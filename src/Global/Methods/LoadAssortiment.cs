@@ -31,8 +31,7 @@ namespace AUpload.Global.Methods
                     tasksToWait.Clear();
                     var tmpList = new List<AssortmentItemData>(inp.Lass);
                     var tmpDt = ToDataTableConvert.ToDataTable<AssortmentItemData>(tmpList);
-                    var Lass2 = AUpload.Parser.Methods.FenrevexParser.FenrevexToAss(tmpDt).ToList();
-                    tmpList = Lass2;
+                    tmpList = AUpload.Parser.Methods.FenrevexParser.FenrevexToAss(tmpDt).ToList();
                     PrepareData(tmpList);
                     var FinalLass = new List<AssortmentItemData>();
                     if (!ForceLoad)
@@ -138,8 +137,7 @@ namespace AUpload.Global.Methods
         {
             try
             {
-                var Lass = new List<AssortmentItemData>();
-                Lass = JsonConvert.DeserializeObject<List<AssortmentItemData>>(JsonConvert.SerializeObject(Lass_S));
+                var Lass = JsonConvert.DeserializeObject<List<AssortmentItemData>>(JsonConvert.SerializeObject(Lass_S));
                 var dt = ToDataTableConvert.ToDataTable<AssortmentItemData>(Lass);
                 var invalidTns = new List<AssortmentItemData>();
                 Lass = AUpload.Parser.Methods.FenrevexParser.FenrevexToAss(dt).ToList();
@@ -269,10 +267,9 @@ namespace AUpload.Global.Methods
                     }
                 }
 
-                var dataSet = DtSet;
                 var invalidTns = new List<AssortmentItemData>();
                 var Lass = new List<AssortmentItemData>();
-                foreach (DataTable table in dataSet.Tables)
+                foreach (DataTable table in DtSet.Tables)
                 {
                     var Lass2 = AUpload.Parser.Methods.FenrevexParser.FenrevexToAss(table).ToList();
                     Lass.AddRange(Lass2);
@@ -435,10 +432,9 @@ namespace AUpload.Global.Methods
                     }
                 }
 
-                var dataSet = DtSet;
                 var invalidTns = new List<AssortmentItemData>();
                 Response loaded = null;
-                foreach (DataTable table in dataSet.Tables)
+                foreach (DataTable table in DtSet.Tables)
                 {
                     var Lass_ECP =
                         JsonConvert.DeserializeObject<List<AssForECP>>(
@@ -532,9 +528,8 @@ namespace AUpload.Global.Methods
                     }
                 }
 
-                var dataSet = DtSet;
                 var meth = new ResponseMethL();
-                foreach (DataTable table in dataSet.Tables)
+                foreach (DataTable table in DtSet.Tables)
                 {
                     var RecRet = AUpload.Parser.Methods.FenrevexParser.Parse(table);
                     foreach (var i in RecRet.rs)
@@ -587,8 +582,7 @@ namespace AUpload.Global.Methods
         {
             try
             {
-                DataTable table = new DataTable();
-                table = ToDataTableConvert.ToDataTable<T>(obj);
+                DataTable table = ToDataTableConvert.ToDataTable<T>(obj);
                 var meth = new ResponseMethL();
                 var RecRet = AUpload.Parser.Methods.FenrevexParser.Parse(table);
                 foreach (var i in RecRet.rs)

@@ -37,25 +37,20 @@ namespace AUpload.Global.Methods
                     cnf.AnalyzeInitialCsvRows = 0;
                     using (var WrKB = ExcelReaderFactory.CreateReader(stream, cnf))
                     {
-                        var Conf = new ExcelDataSetConfiguration
-                        {
-                            UseColumnDataType = true,
-                        };
                         DtSet = WrKB.AsDataSet(new ExcelDataSetConfiguration()
                         {
                             ConfigureDataTable = (_) => new ExcelDataTableConfiguration()
                             {
                                                        UseHeaderRow = true,
-                                                       ReadHeaderRow = (rowReader) => { string dsTp = rowReader.ToString(); }
+                                                       ReadHeaderRow = (rowReader) => { rowReader.ToString(); }
                                                    }
                     });
                     }
                 }
 
-                DataSet dataSet = DtSet;
                 List<string> invalidTns = new List<string>();
                 Response removed = null;
-                foreach (DataTable table in dataSet.Tables)
+                foreach (DataTable table in DtSet.Tables)
                 {
                     var Lass = FenrevexParser.FenrevexToAss(table).ToList();
                     //Upload auth
@@ -238,7 +233,7 @@ namespace AUpload.Global.Methods
 						})) + "";
 
 						if ((ass.PackId == "" || ass.PackId == null)  && ass.TnId != "" && !string.IsNullOrEmpty(ass.TnId))
-							ass.PackId = (uint)(670000000 + (uint.TryParse(UMKBGetInfo.createDrug(ass.TradeName, ass.Barcode), out uint outer) ? outer : 0)) + "";
+							ass.PackId = (670000000 + (uint.TryParse(UMKBGetInfo.createDrug(ass.TradeName, ass.Barcode), out uint outer) ? outer : 0)) + "";
 						ass.PackId = Config.Crypto.Encrypt(ass.PackId);
 					}
 

@@ -21,7 +21,7 @@ namespace AUpload.Parser.Methods
             RecognizeReq req = new RecognizeReq();
             
             req.permit = new Permit() { key = Config.RecognizeKey };
-            req.method = 4543;
+            req.method = Config.ScriptId_Rec;
 
             List<String> Originals = new List<String>();
             for (int i = 0; i < tbl.Rows.Count; i++)
@@ -31,8 +31,7 @@ namespace AUpload.Parser.Methods
                 .Post(Config.RecognizeURL, JsonConvert.SerializeObject(req), "application/json", 1200000);
             ans.Answer = "{ \"ps\":" + ans.Answer + "}";
             ans.Answer = ans.Answer.Replace("{\"1\":{", "{\"_1\":{"); //Возможет работает однако
-            RecognizeResp resp = new RecognizeResp();
-            resp = JsonConvert.DeserializeObject<RecognizeResp>(ans.Answer);
+            RecognizeResp resp = JsonConvert.DeserializeObject<RecognizeResp>(ans.Answer);
             int num = 0;
             foreach (UberPS p in resp.ps)
             {
@@ -53,24 +52,21 @@ namespace AUpload.Parser.Methods
         public static IEnumerable<AssortmentItemData> FenrevexToAss(System.Data.DataTable tbl, string defaultLogin = null)
         {
             RequestParseTable requestParse = new RequestParseTable();
-            ParseResultExtended TP = new ParseResultExtended();
-            ResponseTablesExtended ups = new ResponseTablesExtended();
             requestParse.Tables.Add(Table.FromDataTable(tbl));
             requestParse.Permit = new Permit()
             {
                 authkey = Config.AbdParseKey,
             };
             requestParse.Permit.key = requestParse.Permit.authkey;
-            requestParse.Id = 5714;
+            requestParse.Id = Config.ScriptId;
 
-            TP = ServiceRequest.Get(requestParse, false);
+            ParseResultExtended TP = ServiceRequest.Get(requestParse, false);
 
             try
             {
-                ups = ServiceRequest.UploadTable(requestParse, true);
+                ServiceRequest.UploadTable(requestParse, true);
             }catch(Exception) { }
-            var parse = new Dictionary<Int32, List<ColumnData>>();
-            parse = ((ParseResult)TP).ResultData.TablesParseResults[0].ColumnResults;
+            var parse = ((ParseResult)TP).ResultData.TablesParseResults[0].ColumnResults;
             List<String> drugcode = new List<string>(), drugstoreLogin = new List<string>(),
                 barcode = new List<string>(), cm = new List<string>(),
                 dosageValue = new List<string>(), dosageId = new List<string>(),
@@ -90,7 +86,6 @@ namespace AUpload.Parser.Methods
                 obj[j] = key.Value;
                 j++;
             }
-            j = 0;
             foreach (var i in obj)
             {
                 if (i.Count > 0)
@@ -149,11 +144,9 @@ namespace AUpload.Parser.Methods
                     if (i[0].Code == "selling_price")
                         foreach (var s in i[0].FieldParseResult.OriginData)
                             sellingPrice.Add(s.Value.Replace('.', ',')); //Нужная штука, у парсера почему-то меняется , и .
-                    j++;
                 }
             }
             List<AssortmentItemData> ass = new List<AssortmentItemData>();
-            Random rnd = new Random();
             for (int p = 0; p < drugstoreLogin.Count; p++)
             {
                 try

@@ -31,15 +31,13 @@ public static class Ass_Insert
             {
                 foreach (var i in qw)
                 {
-                    var Ass2 = new AssItemData();
-                    Ass2 = JsonConvert.DeserializeObject<AssItemData>(JsonConvert.SerializeObject(ass));
+                    var Ass2 = JsonConvert.DeserializeObject<AssItemData>(JsonConvert.SerializeObject(ass));
                     Ass_upsert.UpdateAss(Ass2);
                 }
             }
             else
             {
-                var Ass = new AssItemData();
-                Ass = JsonConvert.DeserializeObject<AssItemData>(JsonConvert.SerializeObject(ass));
+                var Ass = JsonConvert.DeserializeObject<AssItemData>(JsonConvert.SerializeObject(ass));
                 collection.InsertOne(Ass);
             }
             return null;
@@ -68,15 +66,13 @@ public static class Ass_Insert
             {
                 foreach (var i in qw)
                 {
-                    var Ass2 = new AssItemData();
-                    Ass2 = JsonConvert.DeserializeObject<AssItemData>(JsonConvert.SerializeObject(ass));
+                    var Ass2 = JsonConvert.DeserializeObject<AssItemData>(JsonConvert.SerializeObject(ass));
                     Ass_upsert.UpdateAss(Ass2);
                 }
             }
             else
             {
-                var Ass = new AssItemData();
-                Ass = JsonConvert.DeserializeObject<AssItemData>(JsonConvert.SerializeObject(ass));
+                var Ass = JsonConvert.DeserializeObject<AssItemData>(JsonConvert.SerializeObject(ass));
                 collection.InsertOne(Ass);
 
             }
@@ -170,7 +166,6 @@ public static class Ass_Insert
 
             var filter1 = new BsonDocument("$or", new BsonArray(Lass1.Select(x => new BsonDocument("$and", new BsonArray { new BsonDocument("pharm_pack_id", x.PharmPackId) ,
             new BsonDocument("pharm_id", x.PharmId) }))));
-            var qw = collection.Find(filter1).ToList();
             if (collection.Find(filter1).CountDocuments() > 0)
             {
                 foreach (var i in Lass)
@@ -227,16 +222,13 @@ public static class Ass_Insert
                 {
                     var filter11 = new BsonDocument("$and", new BsonArray { new BsonDocument("pharm_pack_id", i.PharmPackId) ,
                     new BsonDocument("pharm_id", i.PharmId) });
-                    var qwt = collection.Find(filter11).ToList();
 
                     if (collection.Find(filter11).CountDocuments() > 0)
                     {
 
-                        var Ass2q = new AssortmentItemData();
-                        Ass2q = JsonConvert.DeserializeObject<AssortmentItemData>(JsonConvert.SerializeObject(i));
+                        var Ass2q = JsonConvert.DeserializeObject<AssortmentItemData>(JsonConvert.SerializeObject(i));
                         InSertToAssAsync(Ass2q);
-                        var Ass3q = new AssFD();
-                        Ass3q = JsonConvert.DeserializeObject<AssFD>(JsonConvert.SerializeObject(i));
+                        var Ass3q = JsonConvert.DeserializeObject<AssFD>(JsonConvert.SerializeObject(i));
                         InSertToAssAsyncFD(Ass3q);
                     }
                 }
@@ -272,7 +264,6 @@ public static class Ass_Insert
                 {
                     var filter11 = new BsonDocument("$and", new BsonArray { new BsonDocument("pharm_pack_id", i.PharmPackId) ,
                     new BsonDocument("pharm_id", i.PharmId) });
-                    var qwt = collection.Find(filter11).ToList();
 
                     if (collection.Find(filter11).CountDocuments() > 0)
                     {

@@ -51,7 +51,6 @@ namespace AUpload.Upload.Mongo.Methods
                    };
                 }
                 
-                List<AssItemData> f = dbC.Find(filter).ToList();
                 if (dbC.Find(filter).CountDocuments() > 0)
                 {
                     dbC.DeleteMany(filter);

@@ -178,8 +178,7 @@ namespace AUpload.Upload.Mongo.Methods
             try
             {
                 var assortimentDb = ExternalServices.DBForD.GetCollection<AssItemData>("assortiment");
-                var filter = new BsonDocument();
-                filter = new BsonDocument("$and",
+                var filter = new BsonDocument("$and",
                                         new BsonArray
                                         {
                     new BsonDocument("pharm_id", int.Parse(getP.PharmId.Value.ToString())),
@@ -221,7 +220,6 @@ namespace AUpload.Upload.Mongo.Methods
                 IMongoDatabase DB = ExternalServices.DB;
                 var assortimentDb = DB.GetCollection<AssItemData>(getP.PharmId.ToString());
                 var filter = new BsonDocument("pharm_id", (long?)getP.PharmId);
-                var assortiment = assortimentDb.Find(filter).ToList(CancellationToken.None);
                 return assortimentDb.Find(filter).CountDocuments(CancellationToken.None);
             }
             catch (Exception)

@@ -245,7 +245,7 @@ namespace AUpload.Upload.Mongo.Methods
                         }
                         else
                         {
-                            BsonDocument filterDnew = new BsonDocument("$and", new BsonArray { new BsonDocument("pharm_id", int.Parse(ass.PharmId.Value.ToString())), new BsonDocument("fp_id", item.PackId), new BsonDocument("price", (double?)item.SellingPrice ?? null) });
+                            BsonDocument filterDnew = new BsonDocument("$and", new BsonArray { new BsonDocument("pharm_id", int.Parse(ass.PharmId.Value.ToString())), new BsonDocument("fp_id", item.PackId), new BsonDocument("price", (double?)item.SellingPrice) });
                             var result1new = collectiondepo.Find(filterDnew).ToList();
                             if (result1new.Count > 0 || (collectiondepo.Find(filterDnew).CountDocuments() > 0))
                             {
@@ -329,7 +329,7 @@ namespace AUpload.Upload.Mongo.Methods
                 }
 
 
-                var containpharmpack = ((string)(filterpharmid.ToString())).Contains("pharm_pack_id");
+                var containpharmpack = filterpharmid.ToString().Contains("pharm_pack_id");
                 if (collectionbranch.Find(filterpharmid).CountDocuments() == 0 && containpharmpack)
                 { //create
                     if (!string.IsNullOrEmpty(ass.PackId))
