@@ -16,8 +16,8 @@ namespace AUpload.Global
             List<string> ret = new List<string>();
             foreach(var t in this)
             {
-                string hz = t.ToString();
-                ret.Add(hz.Substring(hz.LastIndexOf(' ') + 1));
+                string signature = t.ToString();
+                ret.Add(signature.Substring(signature.LastIndexOf(' ') + 1));
             }
             return ret;
         }

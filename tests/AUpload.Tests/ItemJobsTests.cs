@@ -9,7 +9,7 @@ using Xunit;
 
 namespace AUpload.Tests
 {
-    // Jobs 12 to 16: the parts that need no server.
+    // The parts that need no server: short codes, item checks and XML, reflection, tables and the cache.
     public class ItemJobsTests
     {
         public ItemJobsTests() => CultureInfo.CurrentCulture = new CultureInfo("ru-RU");

@@ -16,8 +16,9 @@ using static AUpload.Tests.Stands;
 
 namespace AUpload.Tests
 {
-    // Jobs 1 to 11, through the library's own calls, on the MongoDB stand-in, MariaDB and the stand-ins of stubs/,
-    // in PHTForSLF mode. Each test works on its own pharmacies.
+    // Setting up, uploading, reading, reserving, changing, writing off, removing and recognising, through the library's
+    // own calls, on the MongoDB stand-in, MariaDB and the stand-ins of stubs/, in PHTForSLF mode. Each test works on its
+    // own pharmacies.
     public class StoreJobsTests
     {
         public StoreJobsTests() => Setup();

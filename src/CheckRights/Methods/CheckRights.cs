@@ -13,7 +13,6 @@ using UMKBRequests.Models.API.Semantic;
 using UMKBRequests.Models.API;
 using MongoDB.Bson;
 using Newtonsoft.Json;
-using AssItemData = AUpload.Global.Models.AssortmentItemData;
 using AUpload.Upload.Mongo.Methods;
 using AUpload.Upload.Mongo.Models;
 
@@ -42,7 +41,7 @@ namespace AUpload.CheckRights.Methods
             else return false;
         }
 
-        public static bool Check(List<AssItemData> Lass, List<uint> AvailIds)
+        public static bool Check(List<AssortmentItemData> Lass, List<uint> AvailIds)
         {
             var AvailableIds = AvailIds;
             var Dict = new Dictionary<uint?, bool>();

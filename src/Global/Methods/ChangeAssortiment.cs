@@ -212,7 +212,7 @@ namespace AUpload.Global.Methods
                             if (rs2.graph.Count > 0)
                             {
                                 ResultSemantic rs3 = SemanticS.SemReq(34, 1627, rs2.graph[0].idb.ToString());
-                                int form_id = 0;
+                                int method_id = 0;
                                 string form_n = "";
                                 string type = "";
                                 foreach (KeyValuePair<uint, string> s in rs3.names)
@@ -220,11 +220,11 @@ namespace AUpload.Global.Methods
                                     if (s.Key.ToString().StartsWith("69") && !s.Key.ToString().EndsWith("947")) form_n = s.Key.ToString();
                                     if (s.Key.ToString().StartsWith("26"))
                                     {
-                                        form_id = (int)s.Key;
+                                        method_id = (int)s.Key;
                                         type = s.Value;
                                     }
                                 }
-                                ass.method = Config.Crypto.Encrypt(form_id.ToString());
+                                ass.method = Config.Crypto.Encrypt(method_id.ToString());
                                 ass.form = Config.Crypto.Encrypt(form_n);
                                 ass.Type = type;
                             }

@@ -737,16 +737,16 @@ namespace AUpload.Global.Methods
                     resPIds = SemanticS.SemReqList(67, 1616, Pids);
                 }
 
-                var Dvids = new List<uint>();
+                var formIds = new List<uint>();
                 for (var i = 0; i < Lass.Count; i++)
                 {
                     if (resPIds.graph.Count > 0)
                     {
-                        Dvids = resPIds.graph.Where(x => x.ida.ToString() == Lass[i].PackId && x.levelb == 245)
+                        formIds = resPIds.graph.Where(x => x.ida.ToString() == Lass[i].PackId && x.levelb == 245)
                             .Select(x => x.idb).ToList();
-                        if (Dvids.Count > 0)
+                        if (formIds.Count > 0)
                         {
-                            Lass[i].form = Dvids[0].ToString();
+                            Lass[i].form = formIds[0].ToString();
                         }
                     }
                 }
@@ -779,11 +779,11 @@ namespace AUpload.Global.Methods
                         FPCache.SmallAssCache.Add(Lass[i], 0);
                 }
 
-                var dosage = Lass.Select(x => x.PackId).ToList();
-                var dtV = SemanticS.GetTD_actual(dosage);
+                var packIds = Lass.Select(x => x.PackId).ToList();
+                var dtV = SemanticS.GetTD_actual(packIds);
 
                 for (var i = 0; i < Lass.Count; i++)
-                    if (!string.IsNullOrEmpty(dosage[i]) && i < dtV.fieldsValues.Count)
+                    if (!string.IsNullOrEmpty(packIds[i]) && i < dtV.fieldsValues.Count)
                     {
                         Lass[i].dosage_custom = new FDosageCustom();
                         Lass[i].dosage_custom.dosage = new Dosage();

@@ -16,7 +16,6 @@ using Newtonsoft.Json;
 using SMBarcode;
 using SMBarcode.Methods;
 using UMKBRequests.Models.API.Semantic;
-using AssItemData = AUpload.Global.Models.AssortmentItemData;
 namespace AUpload.Global.Methods
 {
     public static class RemoveAssortiment
@@ -98,7 +97,7 @@ namespace AUpload.Global.Methods
             }
         }
 
-        public static async Task<Response> Remove(List<AssItemData> Lass, List<uint> AvalIds)
+        public static async Task<Response> Remove(List<AssortmentItemData> Lass, List<uint> AvalIds)
         {
             try
             {
@@ -137,7 +136,7 @@ namespace AUpload.Global.Methods
             }
         }
 
-        private static Response MongoRemove(List<AssItemData> Lass)
+        private static Response MongoRemove(List<AssortmentItemData> Lass)
         {
             var collections = Config.Collection;
             try
@@ -147,7 +146,7 @@ namespace AUpload.Global.Methods
                     Config.Collection.Add(p.PharmId.GetValueOrDefault().ToString());
                 foreach (var xp in Lass)
                 {
-                    var assD = JsonConvert.DeserializeObject<AUpload.Upload.Mongo.Models.AssItemData>(JsonConvert.SerializeObject(xp));
+                    var assD = JsonConvert.DeserializeObject<AssItemData>(JsonConvert.SerializeObject(xp));
                     var ex = Ass_delete.Delete(assD);
                     if (ex != null) throw ex;
                 }
@@ -175,13 +174,13 @@ namespace AUpload.Global.Methods
             }
         }
 
-		private static Response MongoRemForD(List<AssItemData> Lass)
+		private static Response MongoRemForD(List<AssortmentItemData> Lass)
 		{
 			try
 			{
                 foreach (var p in Lass)
                 {
-					var x = JsonConvert.DeserializeObject<AUpload.Upload.Mongo.Models.AssItemData>(JsonConvert.SerializeObject(p));
+					var x = JsonConvert.DeserializeObject<AssItemData>(JsonConvert.SerializeObject(p));
 					Ass_delete.DeleteD(x);
 				}
 
@@ -204,7 +203,7 @@ namespace AUpload.Global.Methods
 			}
 		}
 
-		private static void PrepareData(ref AssItemData ass, ref List<string> invalidTns)
+		private static void PrepareData(ref AssortmentItemData ass, ref List<string> invalidTns)
 		{
 			try
 			{
@@ -255,24 +254,24 @@ namespace AUpload.Global.Methods
 								ass.DVId = Config.Crypto.Encrypt(req.graph[1].idb);
 							}
 						}
-						ResultSemantic addMean = SemanticS.SemReq(67, 1616, Config.Crypto.Decrypt(ass.PackId));
-						if (addMean.graph.Count > 1)
+						ResultSemantic packForm = SemanticS.SemReq(67, 1616, Config.Crypto.Decrypt(ass.PackId));
+						if (packForm.graph.Count > 1)
 						{
-							ResultSemantic dig = SemanticS.SemReq(34, 1627, addMean.graph[1].idb.ToString());
-							int digits = 0;
+							ResultSemantic formMethod = SemanticS.SemReq(34, 1627, packForm.graph[1].idb.ToString());
+							int methodId = 0;
 							string form = "";
 							string type = "";
-							foreach (var name in dig.names)
+							foreach (var name in formMethod.names)
 							{
 								if (name.Key.ToString().StartsWith("69") && !name.Key.ToString().EndsWith("947"))
 									form = name.Key.ToString();
 								if (name.Key.ToString().StartsWith("26"))
 								{
-									digits = (int)name.Key;
+									methodId = (int)name.Key;
 									type = name.Value;
 								}
 							}
-							ass.method = Config.Crypto.Encrypt(digits.ToString());
+							ass.method = Config.Crypto.Encrypt(methodId.ToString());
 							ass.form = Config.Crypto.Encrypt(form);
 							ass.Type = type;
 						}

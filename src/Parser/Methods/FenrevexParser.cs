@@ -74,7 +74,7 @@ namespace AUpload.Parser.Methods
                 form = new List<string>(), pack = new List<string>(),
                 manufacturerCountry = new List<string>(), manufacturer = new List<string>(),
                 quantity = new List<string>(), country = new List<string>(),
-                type2 = new List<string>(), comment = new List<string>(),
+                typeProduct = new List<string>(), comment = new List<string>(),
                 name = new List<string>(), tradeName = new List<string>(),
                 composition = new List<string>(),
                 formDosage = new List<string>(), dosage = new List<string>(),
@@ -131,7 +131,7 @@ namespace AUpload.Parser.Methods
                             country.Add(s.Value);
                     if (i.LastOrDefault().Code == "type_product")
                         foreach (var s in i.LastOrDefault().FieldParseResult.OriginData)
-                            type2.Add(s.Value);
+                            typeProduct.Add(s.Value);
                     if (i[0].Code == "comment")
                         foreach (var s in i[0].FieldParseResult.OriginData)
                             cm.Add(s.Value);
@@ -185,8 +185,8 @@ namespace AUpload.Parser.Methods
                         a.Pack = pack[p];
                     if (country.Count > 0)
                         a.Country = country[p];
-                    if (type2.Count > 0)
-                        a.PharmacoTherapeuticGroup = type2[p];
+                    if (typeProduct.Count > 0)
+                        a.PharmacoTherapeuticGroup = typeProduct[p];
                     if (comment.Count > 0)
                         a.Comment = comment[p];
                     if (manufacturerCountry.Count > 0)
