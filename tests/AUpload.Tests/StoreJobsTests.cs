@@ -290,6 +290,15 @@ namespace AUpload.Tests
             Assert.Equal("200", (await ChangeAssortiment.WriteOff(off)).code);
             foreach (var name in new[] { "assortiment", "assortiment_small" })
                 Assert.Equal(new long[] { 0, 3 }, new[] { "W-2", "W-3" }.Select(x => Doc(name, 1052, x)["qty"].ToInt64()));
+
+            // one PharmPackId stored in two batches (loaded twice): 3 of 8 + 8 leaves 13 in each store
+            var twice = new List<AssortmentItemData> { Item(1053, "W-4", "Ибупрофен", 8, 50) };
+            await LoadAssortiment.Load(twice, new List<uint> { 1053 });
+            await LoadAssortiment.Load(twice, new List<uint> { 1053 }, true);
+            off = new Input { Lass = new List<AssortmentItemData> { new AssortmentItemData { PharmId = 1053, PharmPackId = "W-4", Quantity = 3, QuantityFree = 3 } }, AvalIds = new List<uint> { 1053 } };
+            Assert.Equal("200", (await ChangeAssortiment.WriteOff(off)).code);
+            foreach (var name in new[] { "assortiment", "assortiment_small" })
+                Assert.Equal(13, Docs(name, 1053).Sum(x => x["qty"].ToInt64()));
         }
 
         [Fact]

@@ -359,7 +359,7 @@ namespace AUpload.Upload.Mongo.Methods
                             
                              var update = Builders<AssFD>.Update.Set("qty_free", item.QuantityFree - ass.QuantityFree);
                             var update2 = Builders<AssFD>.Update.Set("qty", item.Quantity - ass.Quantity);
-                            filterpharmid.Add("pharm_pack_id", item.PharmPackId);
+                            filterpharmid = new BsonDocument("_id", item._id);
                             collectionbranch.UpdateOne(filterpharmid, update2);
                             flag = true;
                             break;
@@ -379,7 +379,7 @@ namespace AUpload.Upload.Mongo.Methods
                                 var update = Builders<AssFD>.Update.Set("qty", item.Quantity - take);
                                 var update2 = Builders<AssFD>.Update.Set("qty_free", item.QuantityFree - take);
                                 ass.Quantity = ass.Quantity - take;
-                                filterpharmid.Set("pharm_pack_id", item.PharmPackId);
+                                filterpharmid = new BsonDocument("_id", item._id);
 
 
                                 collectionbranch.UpdateOne(filterpharmid, update);
@@ -440,7 +440,7 @@ namespace AUpload.Upload.Mongo.Methods
                         {
                             var update = Builders<AssItemData>.Update.Set("qty_free", item.QuantityFree - ass.QuantityFree);
                             var update2 = Builders<AssItemData>.Update.Set("qty", item.Quantity - ass.Quantity);
-                            filterpharmid.Add("pharm_pack_id", item.PharmPackId);
+                            filterpharmid = new BsonDocument("_id", ObjectId.Parse(item._id));
 
                             collectionbranch.UpdateOne(filterpharmid, update2);
                             WriteOffAssToAss(new AssFD
@@ -469,7 +469,7 @@ namespace AUpload.Upload.Mongo.Methods
                                 var update = Builders<AssItemData>.Update.Set("qty", item.Quantity - take);
                                 var update2 = Builders<AssItemData>.Update.Set("qty_free", item.QuantityFree - take);
                                 ass.Quantity = ass.Quantity - take;
-                                filterpharmid.Set("pharm_pack_id", item.PharmPackId);
+                                filterpharmid = new BsonDocument("_id", ObjectId.Parse(item._id));
 
                                 collectionbranch.UpdateOne(filterpharmid, update);
                                 collectionbranch.UpdateOne(filterpharmid, update2);
